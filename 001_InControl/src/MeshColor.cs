@@ -1,0 +1,25 @@
+using UnityEngine;
+using InControl;
+
+public class MeshColor : MonoBehaviour
+{
+    public Color Color = Color.white;
+
+    /// <summary>
+    /// Replaces only RGB and keeps the current alpha.
+    /// </summary>
+    public Color RGBColor { set { Color.r = value.r; Color.g = value.g; Color.b = value.b; } }
+
+    MeshRenderer r;
+
+    void Awake()
+    {
+        r = GetComponent<MeshRenderer>();
+    }
+
+    void Update()
+    {
+        // Sets the shared material every frame, so every renderer using it changes too.
+        r.sharedMaterial.SetColor("_Color", Color);
+    }
+}

@@ -1,0 +1,82 @@
+using Mirror;
+using System.Linq;
+using UnityEngine;
+
+using Random = UnityEngine.Random;
+
+public class PlayerCommands : NetworkBehaviour
+{
+
+    private Player player;
+
+    void Awake()
+    {
+        player = GetComponent<Player>();
+    }
+
+
+    public void BallHit(NetworkIdentity netPlayer, Ball ball, float dirRads)
+    {
+        CmdHit(netPlayer, ball.gameObject, ball.Rigidbody.position, dirRads);
+
+        if (!isServer)
+        {
+            player.GetComponentInChildren<Racket>().HandleBallHit(ball);
+            ball.DoHit(ball.gameObject,player.gameObject, ball.Rigidbody.position, dirRads);
+        }
+    }
+
+    [Command]
+    public void CmdHit(NetworkIdentity netPlayer, GameObject ballObj, Vector2 ballPos, float dirRads)
+    {
+        player.GetComponentInChildren<Racket>().HandleBallHit(ballObj.GetComponent<Ball>());
+        ballObj.GetComponent<Ball>().FireOnBallHit(player.gameObject, ballPos, dirRads);
+
+        NetworkIdentity netBall = ballObj.GetComponent<NetworkIdentity>();
+        NetworkConnectionToClient conn = netPlayer.GetComponent<NetworkPlayer>().NetworkInfo.connectionToClient;
+
+        if (netBall.clientAuthorityOwner != conn)
+        {
+            netBall.RemoveClientAuthority(netBall.clientAuthorityOwner);
+            netBall.AssignClientAuthority(conn);
+        }
+    }
+
+    [Command]
+    public void CmdAssignAuthority(GameObject netObj, NetworkIdentity netPlayer)
+    {
+        NetworkIdentity netId = netObj.GetComponent<NetworkIdentity>();
+        NetworkConnectionToClient conn = netPlayer.GetComponent<NetworkPlayer>().NetworkInfo.connectionToClient;
+
+        if (netId.clientAuthorityOwner != conn)
+        {
+            Debug.LogError("Assigning authority for '" + netId.netId + "' from " + netId.clientAuthorityOwner.connectionId + " to " + conn.connectionId);
+            netId.RemoveClientAuthority(netId.clientAuthorityOwner);
+            netId.AssignClientAuthority(conn);
+        }
+    }
+
+    public void SetBallInfluencingInput(Ball ball)
+    {
+        CmdSetInfluencingInput(ball.gameObject, player.gameObject);
+        ball.SetInfluencingInput(player);
+    }
+
+    [Command]
+    public void CmdSetInfluencingInput(GameObject ballObj, GameObject playerObj)
+    {
+        ballObj.GetComponent<Ball>().SetInfluencingInput(playerObj.GetComponent<Player>());
+    }
+
+    [Command]
+    public void CmdFireSoulStrikeEffect(GameObject spiritObj)
+    {
+        RpcFireSoulStrikeEffect(spiritObj);
+    }
+
+    [ClientRpc]
+    public void RpcFireSoulStrikeEffect(GameObject spiritObj)
+    {
+        spiritObj.GetComponent<SoulStrikeSpirit>().DoFireSoulStrikeEffect(player);
+    }
+}
