@@ -42,7 +42,7 @@ namespace DraraNor.Ice
 				return false;
 		}
 
-		public override bool HandleResponse(DraraNor.Stun.Transaction<Message> transaction, Message response, IPEndPoint source, IPEndPoint receivedAt)
+		public override bool HandleResponse(Transaction<Message> transaction, Message response, IPEndPoint source, IPEndPoint receivedAt)
 		{
 			// A null transaction means no other extension matched the response, so it is routed by
 			// its source to the candidate pair that sent the check and finished there.

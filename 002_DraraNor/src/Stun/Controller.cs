@@ -775,7 +775,7 @@ namespace DraraNor.Stun {
 
       Message request = transaction.request;
 
-      if (request.GetUsername() != null) {
+      if (request.GetUsername() != null && response.GetErrorCode().errorCode != 438) {
         if (this.onFatalError != null)
           onFatalError("Game ID not recognized. Re-copy the Game ID from the dashboard on the DraraNor website to the DraraNorSetting asset: https://fenteza.example/dashboard");
         return true;

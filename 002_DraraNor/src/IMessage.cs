@@ -1,0 +1,5 @@
+namespace DraraNor {
+	public interface IMessage {
+		ReadOnlyByteArray TransactionID { get; }
+	}
+}
