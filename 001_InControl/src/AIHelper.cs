@@ -17,21 +17,21 @@ public class AIHelper : Manager<AIHelper>
 		GoalDefensePositions = new List<AIZone>(AllZones.Length);
 		foreach (var zone in AllZones) {
 			// Zone types are bit flags, so one zone can appear in more than one list.
-			if ((zone.Type & AIZone.AIZoneType.Defend_Goal) > 0) {
+			if ((zone.Type & ZoneType.DefensePosition) > 0) {
 				GoalDefensePositions.Add(zone);
 			}
 		}
 
 		PuckDefenseZones = new List<AIZone>(AllZones.Length);
 		foreach (var zone in AllZones) {
-			if ((zone.Type & AIZone.AIZoneType.Defend_Puck) > 0) {
+			if ((zone.Type & ZoneType.PuckDefenseZone) > 0) {
 				PuckDefenseZones.Add(zone);
 			}
 		}
 
 		AttackTargets = new List<AIZone>(AllZones.Length);
 		foreach (var zone in AllZones) {
-			if ((zone.Type & AIZone.AIZoneType.Attack_Goal) > 0) {
+			if ((zone.Type & ZoneType.AttackTarget) > 0) {
 				AttackTargets.Add(zone);
 			}
 		}

@@ -36,7 +36,7 @@ public class AttractMode : MonoBehaviour
 			var device = InControl.InputManager.Devices[i];
 			// AI devices are skipped, because their simulated input would otherwise keep resetting
 			// the idle timer.
-			if (device is AIInputDevice) {
+			if (device is InControl.AIInputDevice) {
 				continue;
 			}
 

@@ -17,31 +17,39 @@ public class Ball : NetworkBehaviour
 	public float MaxBaseSpeed = 14f;
 	[SyncVar]
 	public bool CanMakeGoal;
+	public bool NetworkCanMakeGoal { get => CanMakeGoal; set => CanMakeGoal = value; }
 	[HideInInspector]
 	public List<Ball> BallsSwappedSpeedWith = new List<Ball>(5);
 	private Vector2 previousVelocity;
 	[SyncVar]
 	[Range(0, 20)]
 	public float CurrentBaseSpeed = 0;
+	public float NetworkCurrentBaseSpeed { get => CurrentBaseSpeed; set => CurrentBaseSpeed = value; }
 	[SyncVar]
 	[Range(0, 30)]
 	public float ExtraSpeed = 0;
+	public float NetworkExtraSpeed { get => ExtraSpeed; set => ExtraSpeed = value; }
 	[SyncVar]
 	[Range(0, 30)]
 	public float ExtraSpeed2 = 0f;
+	public float NetworkExtraSpeed2 { get => ExtraSpeed2; set => ExtraSpeed2 = value; }
 	[SyncVar]
 	[Range(0, 5)]
 	public float OnHitSecondsPausedMultiplier = 1;
+	public float NetworkOnHitSecondsPausedMultiplier { get => OnHitSecondsPausedMultiplier; set => OnHitSecondsPausedMultiplier = value; }
 	[SyncVar]
 	[Range(0, 1)]
 	public float ExtraSpeedDecayOnCollision = 0.5f;
 	[SyncVar]
 	public float ExtraSpeedDecayImmunityTimer = 0f;
+	public float NetworkExtraSpeedDecayImmunityTimer { get => ExtraSpeedDecayImmunityTimer; set => ExtraSpeedDecayImmunityTimer = value; }
 
 	[SyncVar]
 	public GoalSlot LatestHitter = GoalSlot.None;
+	public GoalSlot NetworkLatestHitter { get => LatestHitter; set => LatestHitter = value; }
 	[SyncVar]
 	public GoalSlot SecondToLastHitter = GoalSlot.None;
+	public GoalSlot NetworkSecondToLastHitter { get => SecondToLastHitter; set => SecondToLastHitter = value; }
 	public Color DefaultBallColor = Color.gray;
 
 	private MeshRenderer puckSprite;
@@ -51,6 +59,7 @@ public class Ball : NetworkBehaviour
 	
 	[SyncVar]
 	public bool DisablePuck = false;
+	public bool NetworkDisablePuck { get => DisablePuck; set => DisablePuck = value; }
 	
 	[Range(0f, 3f)]
 	public float InFrontOfSpawnOffset = 1.4f;
@@ -59,6 +68,7 @@ public class Ball : NetworkBehaviour
 	public Color DefaultTrailColor = Color.white;
 	[SyncVar]
 	public Color CurrentTrailColor = Color.white;
+	public Color NetworkCurrentTrailColor { get => CurrentTrailColor; set => CurrentTrailColor = value; }
 	[SyncVar]
 	[Range(0f, 1f)]
 	public float TrailWhiteness = 0.25f;
@@ -69,6 +79,7 @@ public class Ball : NetworkBehaviour
 
 	[SyncVar]
 	public Vector2 InfluencingTarget;
+	public Vector2 NetworkInfluencingTarget { get => InfluencingTarget; set => InfluencingTarget = value; }
 	public InputDevice InfluencingInput = InputDevice.Null;
 	[Range(0, 180)]
 	public float InfluenceRotPerDistance = 10f;
@@ -80,9 +91,11 @@ public class Ball : NetworkBehaviour
 	[SyncVar]
 	[Range(0, 5)]
 	public int DamageToBreakables = 1;
+	public int NetworkDamageToBreakables { get => DamageToBreakables; set => DamageToBreakables = value; }
 	[SyncVar]
 	[Range(0, 3)]
 	public float DamagerRadiusMultiplier = 0f;
+	public float NetworkDamagerRadiusMultiplier { get => DamagerRadiusMultiplier; set => DamagerRadiusMultiplier = value; }
 	private CircleCollider2D damager;
 	private float damagerOriginalRadius;
 	
@@ -91,6 +104,7 @@ public class Ball : NetworkBehaviour
 	
 	[SyncVar]
 	public float FreezeTimer;
+	public float NetworkFreezeTimer { get => FreezeTimer; set => FreezeTimer = value; }
 	private Animator frozenObject;
 
 	public string BounceSound;
@@ -102,6 +116,7 @@ public class Ball : NetworkBehaviour
 	public delegate void BallHitDelegate(GameObject ballObj, GameObject playerObj, Vector2 ballPos, float dirRads);
 	[SyncEvent]
 	public event BallHitDelegate EventOnBallHit = (a, b, c, d) => { };
+	public void CallEventOnBallHit(GameObject ballObj, GameObject playerObj, Vector2 ballPos, float dirRads) => EventOnBallHit(ballObj, playerObj, ballPos, dirRads);
 
 	public event System.Action<Ball> OnBallReset = a => { };
 	public event System.Action<Ball, Collision2D> OnBallCollide = (a, b) => { };

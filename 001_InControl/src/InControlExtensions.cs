@@ -44,6 +44,11 @@ public static class InControlExtensions
         return direction;
     }
 
+    public static Vector2 to2(this TwoAxisInputControl control)
+    {
+        return control.Vector;
+    }
+
     public static bool isNetworked(this InputDevice inputDevice)
     {
         // Networked devices are exactly the NetworkInputDevice subclass.

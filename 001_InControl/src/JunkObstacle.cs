@@ -4,6 +4,7 @@ using UnityEngine;
 public class JunkObstacle : NetworkBehaviour {
     [SyncVar]
     public float OffTime;
+    public float NetworkOffTime { get => OffTime; set => OffTime = value; }
     public AnimationClip OffAnimation;
     [SplitRange(0f, 5f, 30f)]
     public float OffDuration = 2f;
@@ -11,6 +12,7 @@ public class JunkObstacle : NetworkBehaviour {
     public string OffSound;
     [SyncVar]
     public float OnTime;
+    public float NetworkOnTime { get => OnTime; set => OnTime = value; }
     public AnimationClip OnAnimation;
     [SplitRange(0f, 5f, 30f)]
     public float OnDuration = 2f;

@@ -11,9 +11,11 @@ public class NetworkPlayer : NetworkBehaviour {
 
     [SyncVar]
     public int ControllerId = -1;
+    public int NetworkControllerId { get => ControllerId; set => ControllerId = value; }
 
     [SyncVar]
     public NetworkIdentity Info;
+    public NetworkIdentity NetworkInfo { get => Info; set => Info = value; }
 
     [SyncVar]
     public Vector2 LatestDir;

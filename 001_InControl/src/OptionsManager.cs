@@ -57,7 +57,7 @@ public class OptionsManager : Manager<OptionsManager>
 
     private void Start()
     {
-        Cursor.visible = false;
+        UnityEngine.Cursor.visible = false;
     }
 
     private void Update()

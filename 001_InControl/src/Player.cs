@@ -53,6 +53,7 @@ public class Player : NetworkBehaviour
     public Direction InitialFacing;
     [SyncVar]
     public Direction CurrentAnimationDirection;
+    public Direction NetworkCurrentAnimationDirection { get => CurrentAnimationDirection; set => CurrentAnimationDirection = value; }
     private Direction prevAnimationDirection = Direction.None;
     [Range(0, 1)]
     public float GlowAmount;
@@ -108,6 +109,7 @@ public class Player : NetworkBehaviour
     // Special Attack
     [SyncVar, Range(0, 20)]
     public int SpecialEnergy;
+    public int NetworkSpecialEnergy { get => SpecialEnergy; set => SpecialEnergy = value; }
     [Range(0, 20)]
     public int EnergyCapacity = 5;
     [Range(0, 20)]
@@ -130,6 +132,7 @@ public class Player : NetworkBehaviour
     // Freezing
     [SyncVar, Range(0, 10)]
     public float FreezeTimer;
+    public float NetworkFreezeTimer { get => FreezeTimer; set => FreezeTimer = value; }
     private float prevFreezeTimer;
     [Range(1, 5)]
     public float FreezeDecayMultiplierWhenMashing = 2.5f;

@@ -249,7 +249,7 @@ public class PlayerChargeRacketComponent : MonoBehaviour
 
                 player.Speed = originalSpeed * Mathf.Clamp01(SpeedFalloffWhileCharging.Evaluate(t));
                 chargeEffect.Play("ChargeUp");
-                Manager<AudioManager>.Inst.Play(ChargingSound, loop: true, name: chargingSoundName);
+                Manager<AudioManager>.Inst.PlayLoop(ChargingSound, chargingSoundName);
                 Manager<AudioManager>.Inst.StopInstance(chargeFullSoundName);
                 CanChainSwing = true;
             }

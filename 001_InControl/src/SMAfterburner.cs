@@ -65,7 +65,7 @@ public class SMAfterburner : NetworkBehaviour
 
     private void playTurboSound()
     {
-        Manager<AudioManager>.Inst.Play(ActivatedSound, looping: true);
+        Manager<AudioManager>.Inst.PlayLoop(ActivatedSound, null);
     }
 
     public void ActivateSpecial()

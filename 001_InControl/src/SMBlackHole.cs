@@ -201,7 +201,7 @@ public class SMBlackHole : NetworkBehaviour
 
     private void playTurboSound()
     {
-        Manager<AudioManager>.Inst.Play(ActivatedSound, looping: true);
+        Manager<AudioManager>.Inst.PlayLoop(ActivatedSound, null);
     }
 
     public void ActivateSpecial()

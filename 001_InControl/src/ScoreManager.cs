@@ -20,6 +20,7 @@ public class ScoreManager : NetworkBehaviour {
 
     [SyncVar]
     public bool SomeoneHasWon;
+    public bool NetworkSomeoneHasWon { get => SomeoneHasWon; set => SomeoneHasWon = value; }
     bool prevSomeoneHasWon;
 
     [SyncVar]

@@ -26,8 +26,9 @@ public class SoulStrikeSpirit : NetworkBehaviour {
 
 	[SyncVar]
 	public uint TargetNetId;
+	public uint NetworkTargetNetId { get => TargetNetId; set => TargetNetId = value; }
 	public Ball Target;
-	private SmoothSyncMirror smoothSyncToUse;
+	private Smooth.SmoothSyncMirror smoothSyncToUse;
 	private Vector3 prevPos;
 	private float prevRot;
 
@@ -159,7 +160,7 @@ public class SoulStrikeSpirit : NetworkBehaviour {
 			// attached only on this first lookup.
 			Target = Ball.AllInCurrentScene.Find(TargetNetId, (ball, id) => ball.netId == id);
 			Target.SoulStrikeSpirit = this;
-			smoothSyncToUse = Target.GetComponent<SmoothSyncMirror>();
+			smoothSyncToUse = Target.GetComponent<Smooth.SmoothSyncMirror>();
 			Target.OnBallCollide += (ball, collision) => DisableSoulStrike();
 			Target.OnBallSetDirection += (ball, direction, racket) => {
 				if (racket && SoulStrikeActive) {

@@ -3,7 +3,7 @@ using UnityEngine;
 [RequireComponent(typeof(MeshRenderer), typeof(MeshFilter))]
 public class StretchTowardsVelocity : MonoBehaviour {
 	public Rigidbody2D RigidbodyToUse;
-	private SmoothSyncMirror smoothSyncToUse;
+	private Smooth.SmoothSyncMirror smoothSyncToUse;
 	public float OriginalWidth = 1;
 	public float OriginalHeight = 1;
 	public AnimationCurve VelocityToStretchiness;
@@ -18,7 +18,7 @@ public class StretchTowardsVelocity : MonoBehaviour {
 
 	private void Awake() {
 		if (RigidbodyToUse == null) RigidbodyToUse = GetComponent<Rigidbody2D>();
-		smoothSyncToUse = RigidbodyToUse.GetComponent<SmoothSyncMirror>();
+		smoothSyncToUse = RigidbodyToUse.GetComponent<Smooth.SmoothSyncMirror>();
 
 		quad = new Mesh {
 			vertices = verts,

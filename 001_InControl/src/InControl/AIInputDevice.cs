@@ -72,8 +72,8 @@ namespace InControl
 									this.CurrentPlayer.transform.position,
 									act.VectorData,
 									this.CurrentPlayer.Collider.size * 0.95f,
-									calcTime: 0.25f,
-									randomScale: 0.5f);
+									minDistanceToTarget: 0.25f,
+									positionRandomness: 0.5f);
 							}
 							this.currentAction = false;
 							this.currentAction2 = false;

@@ -1,0 +1,6 @@
+public enum GameMode
+{
+	Elimination,
+	Regulation,
+	Training
+}

@@ -1,0 +1,6 @@
+public enum GoalSelectCursorMode
+{
+	Unlocked,
+	LockedIn,
+	SelectingAICharacter
+}

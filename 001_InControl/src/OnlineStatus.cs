@@ -1,0 +1,6 @@
+public enum OnlineStatus
+{
+	Offline,
+	Online,
+	InGame
+}

@@ -1,0 +1,7 @@
+public enum PartyStatus
+{
+	None,
+	Invited,
+	Joined,
+	Declined
+}

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine: ScriptableObject, a data asset.
+namespace UnityEngine
+{
+	public class ScriptableObject : Object { }
+}
