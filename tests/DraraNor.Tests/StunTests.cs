@@ -24,6 +24,7 @@ class Probe : IStunExtension
 {
 	public Func<Message, IPEndPoint, bool> onRequest = (m, source) => false;
 	public Action<Message, IPEndPoint> onIndication = (m, source) => { };
+	public Action<Message> onResponse = m => { };
 	public List<long> sendTimes = new List<long>();
 	readonly Stopwatch clock = Stopwatch.StartNew();
 
@@ -33,6 +34,11 @@ class Probe : IStunExtension
 	public override bool HandleIndication(Message message, IPEndPoint source, IPEndPoint receivedAt)
 	{
 		onIndication(message, source);
+		return false;
+	}
+	public override bool HandleResponse(Transaction<Message> transaction, Message response, IPEndPoint source, IPEndPoint receivedAt)
+	{
+		onResponse(response);
 		return false;
 	}
 	public override bool AllowMessageSend(Message message, IPEndPoint target)
@@ -48,7 +54,7 @@ public class StunTests
 
 	static Task<T> Await<T>(TaskCompletionSource<T> done) => done.Task.WaitAsync(TimeSpan.FromMilliseconds(Wait));
 
-	static Message Request(DraraNor.Stun.MessageMethod method, Credentials credentials, params DraraNor.Stun.Attribute[] attributes)
+	internal static Message Request(DraraNor.Stun.MessageMethod method, Credentials credentials, params DraraNor.Stun.Attribute[] attributes)
 	{
 		var header = new MessageHeader(new MessageType(MessageClass.Request, method), 0, null);
 		var list = attributes.ToList();
@@ -134,12 +140,14 @@ public class StunTests
 		var probe = new Probe();
 		controller.AddExtension(probe);
 		var failed = new TaskCompletionSource<Transaction<Message>>();
+		// The first wait starts before the first send.
+		var start = probe.Elapsed;
 		controller.SendBindRequest(t => failed.TrySetException(new Exception("answered")), t => failed.TrySetResult(t));
 
 		Assert.Null((await Await(failed)).Response);
 		// One send and three resends, each wait twice the one before; the last ends in onFail.
-		var times = probe.sendTimes.Append(probe.Elapsed).ToList();
-		Assert.Equal(5, times.Count);
+		var times = probe.sendTimes.Skip(1).Prepend(start).Append(probe.Elapsed).ToList();
+		Assert.Equal(4, probe.sendTimes.Count);
 		for (int i = 0; i < 4; i++)
 			Assert.True(times[i + 1] - times[i] >= 36 << i, string.Join(",", times));
 	}

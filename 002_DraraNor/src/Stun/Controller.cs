@@ -287,7 +287,8 @@ namespace DraraNor.Stun {
         if (e.SocketErrorCode == SocketError.ConnectionReset) {
           received = 0;
         } else {
-          Logger.Log("Fatal socket error: " + e.SocketErrorCode + "\n" + e.StackTrace, Logger.Level.Fatal);
+          if (e.SocketErrorCode != SocketError.OperationAborted) // else the socket was closed
+            Logger.Log("Fatal socket error: " + e.SocketErrorCode + "\n" + e.StackTrace, Logger.Level.Fatal);
           return;
         }
       } catch (ObjectDisposedException) {

@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using DraraNor;
+using DraraNor.Stun;
+using DraraNor.Turn;
+using Xunit;
+using Attribute = DraraNor.Stun.Attribute;
+using AttributeType = DraraNor.Turn.AttributeType;
+using MessageMethod = DraraNor.Turn.MessageMethod;
+
+public class TurnTests
+{
+	const int Wait = 5000;
+
+	static Task<T> Await<T>(Task<T> done) => done.WaitAsync(TimeSpan.FromMilliseconds(Wait));
+
+	static Server RelayHost(string password, IPEndPoint game = null)
+	{
+		var server = new Server();
+		server.gameEndPoint = game;
+		server.AddRelayController(new ControllerConfig(TurnServer.EndPoint, TurnServer.User, password));
+		return server;
+	}
+
+	static Task<IPEndPoint> Allocate(Server server)
+	{
+		var done = new TaskCompletionSource<IPEndPoint>();
+		server.RequestHostRelayAddress((ip, port) => done.TrySetResult(new IPEndPoint(IPAddress.Parse(ip), port)), m => done.TrySetException(new Exception("allocate failed")));
+		return Await(done.Task);
+	}
+
+	static byte[] Bytes(Message message)
+	{
+		var view = new BufferView();
+		message.Serialize(view);
+		var bytes = new byte[view.Length];
+		view.CopyToArray(bytes, 0, -1);
+		return bytes;
+	}
+
+	[Fact]
+	public async Task HostRelayAddressIsAllocatedThenFreed()
+	{
+		using var server = RelayHost(TurnServer.Password);
+		var relayed = await Allocate(server);
+		Assert.Equal(TurnServer.Address, relayed.Address);
+		Assert.InRange(relayed.Port, 49160, 49200);
+
+		// Once the Refresh with lifetime 0 is answered and done, a later refresh is refused.
+		var controller = server.stunControllers[0];
+		var probe = new Probe();
+		var revoked = new TaskCompletionSource<Message>();
+		probe.onResponse = m => revoked.TrySetResult(m);
+		controller.AddExtension(probe);
+		server.DisconnectFromRelay();
+		Assert.Equal(MessageClass.SuccessResponse, (await Await(revoked.Task)).MessageClass);
+		// coturn frees it at its next one-second tick; a refresh before that would keep it.
+		await Task.Delay(1500);
+		var refreshed = new TaskCompletionSource<Message>();
+		controller.SendRequest(StunTests.Request(MessageMethod.Refresh, controller.credentialsForEndPoint[TurnServer.EndPoint]), t => refreshed.TrySetResult(t.Response));
+		Assert.Equal(437, (await Await(refreshed.Task)).GetErrorCode().errorCode);
+
+		using var wrong = RelayHost(TurnServer.Password + "x");
+		var error = new TaskCompletionSource<Message>();
+		wrong.RequestHostRelayAddress((ip, port) => error.TrySetException(new Exception("allocated")), m => error.TrySetResult(m));
+		Assert.Equal(401, (await Await(error.Task)).GetErrorCode().errorCode);
+	}
+
+	[Fact]
+	public async Task PeerDataCrossesTheRelayBothWays()
+	{
+		using var game = new UdpClient(new IPEndPoint(TurnServer.Address, 0));
+		using var peer = new UdpClient(new IPEndPoint(TurnServer.Address, 0));
+		using var server = RelayHost(TurnServer.Password, (IPEndPoint)game.Client.LocalEndPoint);
+		var relayed = await Allocate(server);
+		var peerEndPoint = (IPEndPoint)peer.Client.LocalEndPoint;
+		server.AddPeer(peerEndPoint.Address.ToString(), (ushort)peerEndPoint.Port, isRelay: true);
+
+		// The peer may write before the relay has the permission: it writes again until heard.
+		var ping = Encoding.ASCII.GetBytes("ping!");
+		var heard = game.ReceiveAsync();
+		for (int i = 0; i < 50 && !heard.IsCompleted; i++) {
+			peer.Send(ping, ping.Length, relayed);
+			await Task.WhenAny(heard, Task.Delay(100));
+		}
+		var received = await Await(heard);
+		Assert.Equal(ping, received.Buffer);
+
+		var pong = Encoding.ASCII.GetBytes("pong");
+		game.Send(pong, pong.Length, received.RemoteEndPoint);
+		var answer = await Await(peer.ReceiveAsync());
+		Assert.Equal(pong, answer.Buffer);
+		Assert.Equal(relayed, answer.RemoteEndPoint);
+		server.DisconnectFromRelay();
+	}
+
+	[Fact]
+	public async Task AllocationIsRefreshedBeforeItsLifetimeEndsAndLostOn437()
+	{
+		// A stand-in relay that grants one second at a time and refuses the second refresh.
+		using var relay = new Controller(new ControllerConfig(TurnServer.EndPoint));
+		var probe = new Probe();
+		var times = new List<long>();
+		probe.onRequest = (request, source) => {
+			var attributes = new List<Attribute> { new AttributeInt(AttributeType.Lifetime, 1) };
+			var messageClass = MessageClass.SuccessResponse;
+			if (request.MessageMethod == MessageMethod.Allocate)
+				attributes.Add(new AttributeXORMappedAddress(AttributeType.XORRelayedAddress, 50000, TurnServer.Address));
+			else
+				times.Add(probe.Elapsed);
+			if (times.Count == 2) {
+				attributes = new List<Attribute> { new AttributeErrorCode(AttributeType.ErrorCode, 437, "Allocation Mismatch") };
+				messageClass = MessageClass.ErrorResponse;
+			}
+			var header = new MessageHeader(new MessageType(messageClass, request.MessageMethod), 0, request.TransactionID);
+			relay.Send(new Message(header, attributes), null, null, source);
+			return true;
+		};
+		relay.AddExtension(probe);
+
+		var relayEndPoint = new IPEndPoint(TurnServer.Address, relay.localEndPoint.Port);
+		using var controller = new Controller(new ControllerConfig(relayEndPoint));
+		var turn = new TurnExtension(relayEndPoint);
+		controller.AddExtension(turn);
+		var allocated = new TaskCompletionSource<Message>();
+		var lost = new TaskCompletionSource<Message>();
+		long allocatedAt = 0;
+		turn.SendAllocateRequest(m => { allocatedAt = probe.Elapsed; allocated.TrySetResult(m); }, m => allocated.TrySetException(new Exception("allocate failed")), m => lost.TrySetResult(m));
+
+		await Await(allocated.Task);
+		Assert.Equal(437, (await Await(lost.Task)).GetErrorCode().errorCode);
+		Assert.Equal(2, times.Count);
+		// Each refresh at about half of the granted second.
+		Assert.InRange(times[0] - allocatedAt, 300, 999);
+		Assert.InRange(times[1] - times[0], 300, 999);
+	}
+
+	[Fact]
+	public async Task UnknownSessionGuidIsLeftOutOfTheResentAllocate()
+	{
+		using var controller = new Controller(new ControllerConfig(TurnServer.EndPoint, TurnServer.User, TurnServer.Password));
+		var turn = new TurnExtension(TurnServer.EndPoint);
+		controller.AddExtension(turn);
+		var done = new TaskCompletionSource<Message>();
+		turn.SendAllocateRequest(m => done.TrySetResult(m), m => done.TrySetException(new Exception("error " + m?.GetErrorCode()?.errorCode)), null, Guid.NewGuid().ToByteArray());
+		var response = await Await(done.Task);
+		Assert.NotNull(response.GetAttribute<AttributeXORMappedAddress>(AttributeType.XORRelayedAddress));
+		turn.RevokeAllocation();
+	}
+
+	[Fact]
+	public void DataIsFramedForThePeerBothWays()
+	{
+		using var silentRelay = new UdpClient(new IPEndPoint(TurnServer.Address, 0));
+		var relay = (IPEndPoint)silentRelay.Client.LocalEndPoint;
+		var config = new ControllerConfig(relay);
+		var data = new List<(string, IPEndPoint)>();
+		config.multiplexedDataHandler = (attribute, source) => data.Add((Convert.ToHexString(attribute.AsArray()), source));
+		using var controller = new Controller(config);
+		var turn = new TurnExtension(relay);
+		turn.handleChannelData = true;
+		controller.AddExtension(turn);
+		var peer = new IPEndPoint(TurnServer.Address, 40000);
+		turn.ChannelBind(peer);
+
+		// The first channel, 0x4000: length 5, "Hello", three bytes of padding.
+		var channelData = Convert.FromHexString("4000000548656c6c6f000000");
+		controller.ReceiveBytes(channelData, 0, channelData.Length, relay, controller.localEndPoint);
+		// The same bytes straight from a peer are that peer's own data.
+		controller.ReceiveBytes(channelData, 0, channelData.Length, peer, controller.localEndPoint);
+		var other = new IPEndPoint(TurnServer.Address, 40001);
+		var indication = Bytes(new Message(new MessageHeader(new MessageType(MessageClass.Indication, MessageMethod.Data), 0, null), new List<Attribute> {
+			new AttributeXORMappedAddress(AttributeType.XORPeerAddress, (ushort)other.Port, other.Address),
+			new AttributeData(AttributeType.Data, new ArraySegment<byte>(Encoding.ASCII.GetBytes("abc"))) }));
+		controller.ReceiveBytes(indication, 0, indication.Length, relay, controller.localEndPoint);
+
+		Assert.Equal(new[] { ("48656C6C6F", peer), (Convert.ToHexString(channelData), peer), ("616263", other) }, data);
+
+		// Until the relay confirms the channel, data for the peer leaves as a Send indication.
+		turn.SendData(new byte[] { 1, 2, 3 }, 0, 3, peer);
+		silentRelay.Client.ReceiveTimeout = Wait;
+		Message sent;
+		do {
+			IPEndPoint from = null;
+			var bytes = silentRelay.Receive(ref from);
+			int index = 0;
+			sent = controller.ReadMessage(bytes, ref index, bytes.Length);
+		} while (sent.MessageClass != MessageClass.Indication);
+		Assert.Equal(MessageMethod.SEND, sent.MessageMethod.value);
+		Assert.Equal(peer, sent.GetAttribute<AttributeXORMappedAddress>(AttributeType.XORPeerAddress).IPEndPoint);
+		Assert.Equal(new byte[] { 1, 2, 3 }, sent.GetAttribute<AttributeData>(AttributeType.Data).AsArray());
+	}
+}
