@@ -116,7 +116,7 @@ namespace DraraNor
                 {
                     // Each media block is written after its "m=" prefix, matching how the parser
                     // strips it.
-                    message += "m=" + m.Seriliaze();
+                    message += "m=" + m.Serialize();
                 }
 
                 return message;
@@ -561,9 +561,8 @@ namespace DraraNor
                     // Pair priority per the ICE rule: G is the controlling side's candidate
                     // priority, D the controlled side's; result is 2^32*min(G,D) + 2*max(G,D) +
                     // (G>D?1:0). Example: G=100, D=50 gives 50*4294967296 + 200 + 1 =
-                    // 214748364801. Computed through a double, so exactness rests on the value
-                    // fitting the 53-bit mantissa.
-                    return (UInt64)(Math.Pow(2, 32) * Math.Min(g, d) + 2 * Math.Max(g, d) + (g > d ? 1 : 0));
+                    // 214748364801.
+                    return ((UInt64)Math.Min(g, d) << 32) + 2UL * Math.Max(g, d) + (g > d ? 1UL : 0UL);
                 }
             }
 

@@ -48,6 +48,8 @@ namespace DraraNor.Ice
 		
 		public bool forceRelayOnly = false;
 		public bool useSimpleAddressGathering = false;
+		// When set, the only host addresses gathered.
+		public IPAddress[] hostAddresses;
 
 		Random random = new Random();
 		IPPrecedenceTable prefixPrecendenceTable = new IPPrecedenceTable();
@@ -56,7 +58,7 @@ namespace DraraNor.Ice
 		/// and server reflexive candidates in CalculatePriority.
 		/// </summary>
 		Dictionary<CandidateType, int> candidateTypePreferences = new Dictionary<CandidateType, int>() { 
-            { CandidateType.HOST, 126 }, { CandidateType.PEER_REFLEXIVE, 110 },{ CandidateType.SERVER_REFLEXIVE, 100 }, { CandidateType.BINDING_ACCOUNTING, 105 }, { CandidateType.RELAYED, 0 }
+            { CandidateType.HOST, 126 }, { CandidateType.PEER_REFLEXIVE, 110 },{ CandidateType.SERVER_REFLEXIVE, 100 }, { CandidateType.SERVER_REFLEXIVE_EXCLUSIVE, 105 }, { CandidateType.RELAYED, 0 }
         };
 		
 		public ActionQueue actionQueue = new ActionQueue();
@@ -171,6 +173,8 @@ namespace DraraNor.Ice
 			{
 				this.sdpStunController = relayCandidate.stunController;
                 sipRelayEndPoint = relayCandidate.transportEndPoint;
+				// Clients' offers come from relayed addresses on the relay's own host.
+				sdpStunController.GetExtension<TurnExtension>().CreatePermission(new IPEndPoint(sipRelayEndPoint.Address, 0));
 
 				if(onReadyForMatchmaking != null) 
                     onReadyForMatchmaking.Invoke(relayCandidate.TransportAddress.ToString(), relayCandidate.TransportPort);
@@ -228,7 +232,12 @@ namespace DraraNor.Ice
 		public void GatherHostCandidates()
 		{
 			gatheringState = GatheringState.GATHERING_HOST_CANDIDATES;
-			if(useSimpleAddressGathering)
+			if(hostAddresses != null)
+			{
+				foreach(IPAddress address in hostAddresses)
+					AddHostCandidate(address);
+			}
+			else if(useSimpleAddressGathering)
 			{
 				// naive method, resulting in a list that often contains many useless candidates, which means we will have to do a lot of address pair checks.
 				IPHostEntry host = Dns.GetHostEntry(Dns.GetHostName());
@@ -269,19 +278,15 @@ namespace DraraNor.Ice
 					{
 						try
 						{
-							if(unicastAddress.DuplicateAddressDetectionState != DuplicateAddressDetectionState.Preferred)
+							if(unicastAddress.DuplicateAddressDetectionState != DuplicateAddressDetectionState.Preferred || unicastAddress.IsTransient)
 							{
 								continue;
 							}
 						}
-                        catch (NotImplementedException)
+                        catch (Exception e) when (e is NotImplementedException || e is PlatformNotSupportedException)
                         {
                             // OS does not support unicast properties.
                         }
-                        if (unicastAddress.IsTransient)
-						{
-							continue;
-						}
 						
 						// force the local network card to be the same family as the relay.
 						if(relayServerEndPoint.AddressFamily != AddressFamily.InterNetworkV6 && unicastAddress.Address.AddressFamily == AddressFamily.InterNetworkV6)
@@ -842,6 +847,10 @@ namespace DraraNor.Ice
 		
 		public void Dispose()
 		{
+			// Frees the relayed addresses before closing their sockets.
+			lock(localCandidatesLock)
+				foreach(var candidate in localCandidates.Where(c => c.candidateType == CandidateType.RELAYED))
+					candidate.stunController.GetExtension<TurnExtension>()?.RevokeAllocation();
 			lock(candidateStunControllersLock)
 			{
 				foreach(var controller in candidateStunControllers)
