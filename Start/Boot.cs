@@ -14,7 +14,7 @@ public static class Boot
 	public const string FirstScene = "MainMenu";
 
 	// Every sound id that the code and the scenes' inspector values play; each gets a blank clip of its name.
-	public static readonly List<string> Sounds = new List<string> { "MenuBack", "MenuJoin", "MenuSelect", "MenuUnjoin", "MenuMove" };
+	public static readonly List<string> Sounds = new List<string> { "MenuBack", "MenuJoin", "MenuSelect", "MenuUnjoin", "MenuMove" }.Concat(Arena.Sounds).Concat(Extras.Sounds).Concat(Specials.Sounds).Concat(Obstacles.Sounds).ToList();
 
 	static readonly int[] speeds = { 5, 4, 2, 4, 3, 6, 5, 3 }, strengths = { 4, 4, 6, 4, 5, 2, 3, 5 };
 
@@ -24,15 +24,34 @@ public static class Boot
 	public static void Start(string scene = FirstScene)
 	{
 		SceneManager.RegisterBuilder(FirstScene, () => Scene(FirstScene, MainMenu.Build));
-		// Level names (versus, cup and training levels) get their builder here: the arena, Start/Arena.cs.
+		foreach (var level in Training.Levels) SceneManager.RegisterBuilder(level, () => Scene(level, () => Arena.Build(level)));
+		SceneManager.RegisterBuilder(Extras.Convention, () => Scene(Extras.Convention, () => Arena.Build(Extras.Convention)));
+		SceneManager.RegisterFallbackBuilder(name => Scene(name, () => Arena.Build(name)));
+		SceneManager.RegisterBuilder(Lobby.Name, Lobby.Build);
 		SceneManager.LoadScene(scene);
 	}
 
 	static void Scene(string name, Action build)
 	{
 		Console.WriteLine("== scene " + name);
-		if (!managers) managers = Managers(name != FirstScene);
+		if (!managers)
+		{
+			managers = Managers(name != FirstScene);
+			if (name != FirstScene) managers.AddComponent<LoadAgainWhenHosting>();
+		}
 		build();
+	}
+
+	// Mirror wakes a scene's network objects (spawn points) only on a running host: started in a level, it loads
+	// again once the host runs, as the menu's level load would find it.
+	class LoadAgainWhenHosting : MonoBehaviour
+	{
+		void Update()
+		{
+			if (!NetworkServer.active) return;
+			SceneManager.LoadScene(SceneManager.GetActiveScene().name);
+			Destroy(this);
+		}
 	}
 
 	// One root kept across scenes, each manager on a child: NetworkInfo puts itself beside the network manager.
@@ -49,10 +68,11 @@ public static class Boot
 
 		var players = Child<PlayerManager>(root);
 		players.SlotColors = new[] { Color.gray, Color.red, Color.blue, Color.green, new Color(1, 0.9f, 0) };
-		players.PlayerPacks = Enumerable.Range(0, 4).Select(i => new PlayerPack { GoalSlot = GoalSlot.None }).ToArray();
+		// Started in a level, each player takes slot A of the goal of its number.
+		players.PlayerPacks = Enumerable.Range(0, 4).Select(i => new PlayerPack { GoalSlot = startAnywhere ? (GoalSlot)(i * 2) : GoalSlot.None }).ToArray();
 		players.StartAnywhereMode = startAnywhere;
 
-		Child<CharacterManager>(root).CharacterPacks = CharacterManager.CHARACTER_NAMES.Select((name, i) => new CharacterPack {
+		var characters = Child<CharacterManager>(root).CharacterPacks = CharacterManager.CHARACTER_NAMES.Select((name, i) => new CharacterPack {
 			Name = name,
 			CharacterPanelPortait = Art(name + " Panel"),
 			CharacterOptionPortait = Art(name + " Option"),
@@ -66,6 +86,7 @@ public static class Boot
 			Strength = strengths[i],
 			TurboName = "",
 		}).ToArray();
+		foreach (var pack in characters) pack.PlayerPrefab = Arena.PlayerPrefab(pack);
 
 		Child<OptionsManager>(root);
 		Child<SaveManager>(root);
@@ -105,7 +126,10 @@ public static class Boot
 		var info = new GameObject("NetworkInfo").MakePrefab();
 		info.AddComponent<NetworkIdentity>();
 		info.AddComponent<NetworkInfo>().NetworkPlayerPrefab = player;
-		Child<BELTETRANetworkManager>(root).playerPrefab = info;
+		var network = Child<BELTETRANetworkManager>(root);
+		network.playerPrefab = info;
+		network.PooledNetworkObjects = new[] { Arena.BallPrefab() };
+		Extras.Managers(root, !startAnywhere);
 		return root;
 	}
 

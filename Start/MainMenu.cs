@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using static Make;
 
 // The MainMenu scene: the Menu and its screens (start, main, characters, levels), the cursors and their targets,
@@ -25,7 +26,7 @@ public static class MainMenu
 			Clip("OnCharacters", 1, Show(0, "Characters")),
 			Clip("CharactersToMain", 0.5f, Show(0, null), Next(0.5f, "OnMain")),
 			Clip("CharactersToLevels", 0.5f, Show(0, null), Next(0.5f, "OnLevels")),
-			Clip("OnLevels", 1, Show(0, "Levels")),
+			Clip("OnLevels", 1, Show(0, "Levels"), Event(0.05f, nameof(MenuScreens.Activate), "Levels/Multiplayer/LevelSelect/LevelCursor")),
 			Clip("LevelsToCharacters", 0.5f, Show(0, null), Next(0.5f, "OnCharacters")));
 		var screens = root.AddComponent<MenuScreens>();
 		var menu = root.AddComponent<Menu>();
@@ -62,10 +63,7 @@ public static class MainMenu
 		credits.AddComponent<PlaySoundOnCursorInput>().OnAction2Sound = "MenuBack";
 		var closeCredits = credits.AddComponent<CreditsDisableCursorAction>();
 
-		var popup = Obj("FriendsPopup", root);
-		popup.SetActive(false);
-		Text(Obj("Text", popup), "FRIENDS");
-		menu.FriendsPopup = popup.AddComponent<FriendsPopup>();
+		menu.FriendsPopup = Friends(root);
 
 		// Main screen: a column of entries; the description says what the entry under the cursor does.
 		var description = Text(Obj("Description", main, 0, -3), "");
@@ -85,7 +83,7 @@ public static class MainMenu
 		buttons.AddComponent<MainButtonsToggle>().Buttons = entries.Select(e => e.gameObject).ToArray();
 		ModeEntry(entries[0], GameMode.Regulation, false, animator);
 		ModeEntry(entries[1], GameMode.Training, false, animator);
-		ModeEntry(entries[2], GameMode.Regulation, true, animator);
+		ModeEntry(entries[2], GameMode.Elimination, true, animator);
 		entries[3].gameObject.AddComponent<FireEventOnCursorInput>().OnInput.AddListener(menu.FriendsPopup.Open);
 		entries[4].gameObject.AddComponent<ExitOnCursorAction>();
 		var hint = Obj("CreditsButton", main, 6, -4.5f);
@@ -97,22 +95,64 @@ public static class MainMenu
 		menu.MainCursor.CurrentTarget = entries[0];
 		menu.FriendsPopupOpenDisableBehaviors = new MonoBehaviour[] { menu.MainCursor };
 
-		var panels = Obj("PlayerPanels", root);
-		menu.PlayerPanels = Enumerable.Range(1, 4).Select(id => Panel(panels, id)).ToArray();
-		Characters(characters, animator, menu.PlayerPanels);
-
-		// Levels screen: one screen per mode, which Menu switches; their level selects are the later issues'.
-		menu.MultiplayerScreen = Obj("Multiplayer", levels);
-		menu.TrainingModeScreen = Obj("Training", levels);
-		menu.CupModeScreen = Obj("Cup", levels);
-		var options = Obj("Options", menu.MultiplayerScreen, 0, 4);
-		Obj("Bar", options).AddComponent<CursorTarget>().gameObject.AddComponent<OptionsBar>();
+		// The options bar tops the characters screen: a player's cursor goes up to it (CharacterSelect brings it back).
+		var options = Obj("Options", characters, 0, 4);
+		var bar = Obj("Bar", options).AddComponent<CursorTarget>().gameObject.AddComponent<OptionsBar>();
 		foreach (var option in new[] { "ModeOption", "PointsOption", "PucksOption" })
 		{
 			var o = Obj(option, options);
 			Text(Obj("Text", o), "");
 			Sprite(Obj("Highlight", o));
 		}
+		var panels = Obj("PlayerPanels", root);
+		menu.PlayerPanels = Enumerable.Range(1, 4).Select(id => Panel(panels, id)).ToArray();
+		Characters(characters, animator, menu.PlayerPanels, bar);
+
+		// Levels screen: one screen per mode, which Menu switches; the training and cup level selects are the later issues'.
+		menu.MultiplayerScreen = Obj("Multiplayer", levels);
+		menu.TrainingModeScreen = Obj("Training", levels);
+		Training.Screen(menu.TrainingModeScreen, animator, menu.PlayerPanels);
+		menu.CupModeScreen = Obj("Cup", levels);
+		Cup.Build(menu.CupModeScreen, animator, menu.PlayerPanels);
+		LevelSelect(menu.MultiplayerScreen, animator, menu.PlayerPanels);
+		Extras.Menu(root);
+	}
+
+	// The friends popup: the host's end point, the list (join by address, then the friends) and the address field.
+	static FriendsPopup Friends(GameObject root)
+	{
+		var go = Obj("FriendsPopup", root);
+		go.SetActive(false);
+		var popup = go.AddComponent<FriendsPopup>();
+		Text(Obj("Text", go, 0, 3.5f), "FRIENDS");
+		Text(Obj("IPText", go, 0, 3), "").gameObject.AddComponent<IPText>();
+		var list = Obj("List", go).AddComponent<FriendsList>();
+		var item = Obj("FriendItem", Obj("Items", list.gameObject), 0, 2);
+		foreach (var text in new[] { "Name", "Status", "Invite", "CustomMessage" }) Text(Obj(text, item), "");
+		Sprite(Obj("Highlight", item));
+		item.AddComponent<FriendItem>();
+		list.FriendItemPrefab = item;
+
+		var join = Obj("JoinByAddress", go, 0, -3);
+		join.SetActive(false);
+		Text(Obj("Text", join), "ADDRESS:PORT");
+		var field = Obj("Address", join, 0, -0.5f).AddComponent<InputField>();
+		field.gameObject.AddComponent<FocusOnEnable>();
+		field.onEndEdit.AddListener(list.JoinIP);
+		var connecting = Text(Obj("Connecting", join, 0, -1), "CONNECTING...").gameObject;
+		list.ErrorText = Obj("Error", join, 0, -1.5f).AddComponent<Text>();
+		list.OnJoinByID.AddListener(() => {
+			field.text = list.ErrorText.text = "";
+			connecting.SetActive(false);
+			join.SetActive(true);
+		});
+		list.OnConnecting.AddListener(() => connecting.SetActive(true));
+		list.OnError.AddListener(() => connecting.SetActive(false));
+		list.OffJoinByID.AddListener(() => {
+			join.SetActive(false);
+			popup.Close();
+		});
+		return popup;
 	}
 
 	static AnimationEvent Show(float time, string screen) => Event(time, nameof(MenuScreens.Show), screen);
@@ -179,7 +219,7 @@ public static class MainMenu
 	}
 
 	// Characters screen: a 4 x 2 grid of character options and one cursor per player, which CharacterSelect joins.
-	static void Characters(GameObject screen, Animator animator, Animator[] panels)
+	static void Characters(GameObject screen, Animator animator, Animator[] panels, OptionsBar bar)
 	{
 		var names = CharacterManager.CHARACTER_NAMES;
 		var targets = new CursorTarget[names.Length];
@@ -204,6 +244,10 @@ public static class MainMenu
 			if (i % 4 < 3) targets[i].Right = targets[i + 1];
 			if (i >= 4) targets[i].Up = targets[i - 4];
 			if (i < 4) targets[i].Down = targets[i + 4];
+			if (i >= 4) continue;
+			var up = targets[i].gameObject.AddComponent<GoToOptionsBarOnInput>();
+			up.OptionsBar = bar;
+			up.CursorInput = CursorInput.Up;
 		}
 		var select = screen.AddComponent<CharacterSelect>();
 		select.MenuAnimator = animator;
@@ -220,6 +264,97 @@ public static class MainMenu
 			return cursor;
 		}).ToArray();
 	}
+
+	// The versus level select: the cup's levels in a grid (the digit in a name is its goal count), then the goals'
+	// columns with a cursor per player, which Action3 on a column gives an AI player.
+	static void LevelSelect(GameObject screen, Animator animator, Animator[] panels)
+	{
+		var select = Obj("LevelSelect", screen).AddComponent<LevelSelect>();
+		select.MenuAnimator = animator;
+		select.PlayerPanels = panels;
+		select.OffscreenYCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, -12));
+		var cups = Object.FindObjectOfType<CupManager>().CupDatas;
+		var options = cups.SelectMany((cup, x) => cup.Levels.Select((level, y) => LevelOption(select.gameObject, level, x, y))).ToArray();
+		for (var i = 0; i < options.Length; i++)
+		{
+			if (i % 3 > 0) options[i].Up = options[i - 1];
+			if (i % 3 < 2) options[i].Down = options[i + 1];
+			if (i >= 3) options[i].Left = options[i - 3];
+			if (i + 3 < options.Length) options[i].Right = options[i + 3];
+		}
+		select.LevelOptions = options.Select(o => o.gameObject).ToArray();
+		select.TestLevelOptions = new GameObject[0];
+		select.LevelOptionDatas = options.Select(o => new LevelSelect.LevelOptionData {
+			LevelOption = o.gameObject,
+			LevelName = o.name,
+			GoalMarkerOffsets = Enumerable.Range(0, Arena.Goals(o.name)).Select(g => new Vector2(g - 1.5f, 0)).ToArray(),
+		}).ToArray();
+		select.LevelSelectCursor = Child<Cursor>(select.gameObject, "LevelCursor");
+		select.LevelSelectCursor.CurrentTarget = options[0];
+		select.LevelSelectCursor.IgnoreInputWhenLoading = true;
+		select.LevelSelectCursor.gameObject.SetActive(false);
+		Sprite(select.LevelSelectCursor.gameObject);
+		var marker = Obj("Preview", select.gameObject, 0, -1);
+		select.GoalMarkers = Enumerable.Range(1, 4).Select(g => Sprite(Obj("GoalMarker" + g, marker), "GoalMarker").gameObject).ToArray();
+
+		var goals = Obj("Goals", select.gameObject, 0, -2.5f);
+		var columns = Enumerable.Range(1, 4).Select(g => {
+			var column = Obj("Goal" + g, goals, (g - 2.5f) * select.GoalSelectionGap);
+			var slot = column.AddComponent<GoalSlotCursorTarget>();
+			slot.Goal = g;
+			slot.Gap = 0.8f;
+			slot.GapShrink = 0.1f;
+			Text(Obj("Text", column, 0, 0.8f), "GOAL " + g);
+			Sprite(Obj("Background", column));
+			var add = Sprite(Obj("AddAI", column, 0, -0.8f));
+			add.gameObject.AddComponent<GhostPulser>();
+			var move = column.AddComponent<PlaySoundOnCursorMove>();
+			move.OnLeftSound = move.OnRightSound = "MenuMove";
+			return column.AddComponent<CursorTarget>();
+		}).ToArray();
+		for (var g = 1; g < 4; g++)
+		{
+			columns[g].Left = columns[g - 1];
+			columns[g - 1].Right = columns[g];
+		}
+		select.GoalSelections = columns.Select(c => c.gameObject).ToArray();
+		select.GoalSelectBackgrounds = columns.Select(c => c.transform.Find("Background").GetComponent<SpriteRenderer>()).ToArray();
+		select.AddAIButtonSprites = columns.Select(c => c.transform.Find("AddAI").GetComponent<SpriteRenderer>()).ToArray();
+		select.AddAIButtonPulsers = select.AddAIButtonSprites.Select(s => s.GetComponent<GhostPulser>()).ToArray();
+		select.GoalSelectCursors = Enumerable.Range(1, 4).Select(id => {
+			var cursor = Child<Cursor>(goals, "GoalCursor" + id);
+			cursor.PlayerId = id;
+			cursor.CurrentTarget = columns[0];
+			var goalCursor = cursor.gameObject.AddComponent<GoalSelectCursor>();
+			goalCursor.PlayerId = id;
+			goalCursor.AlphaWhenSelecting = new AnimationCurve(new Keyframe(0, 1));
+			goalCursor.ArrowOffset = new AnimationCurve(new Keyframe(0, 0.5f));
+			goalCursor.PlayerColor = Color.white;
+			goalCursor.AIColor = Color.gray;
+			Text(Obj("Text", cursor.gameObject), "").gameObject.AddComponent<MeshRenderer>();
+			foreach (var art in new[] { "Portrait", "Border", "Fill", "LeftArrow", "RightArrow", "UpArrow", "DownArrow" }) Sprite(Obj(art, cursor.gameObject));
+			return goalCursor;
+		}).ToArray();
+		var ready = Obj("Ready", select.gameObject, 0, -4);
+		Text(ready, "READY");
+		select.ReadyObjects = new[] { ready };
+		select.ReadyGhostPulsers = new GhostPulser[0];
+	}
+
+	static CursorTarget LevelOption(GameObject parent, string level, int x, int y)
+	{
+		var go = Obj(level, parent, -6 + 3 * x, 2.5f - 1.2f * y);
+		Text(Obj("Name", go), level);
+		var locked = go.AddComponent<SetSpriteIfLevelLocked>();
+		locked.Preview = Sprite(Obj("Preview", go), level);
+		locked.PreviewOverlay = Sprite(Obj("PreviewOverlay", go));
+		Sprite(Obj("Overlay", go));
+		var sound = go.AddComponent<PlaySoundOnCursorInput>();
+		sound.OnAction2Sound = "MenuBack";
+		var move = go.AddComponent<PlaySoundOnCursorMove>();
+		move.OnUpSound = move.OnDownSound = move.OnLeftSound = move.OnRightSound = "MenuMove";
+		return go.AddComponent<CursorTarget>();
+	}
 }
 
 // Unity's menu clips also key which screen is shown, and a transition state moves on to the next state when it
@@ -235,4 +370,7 @@ public class MenuScreens : MonoBehaviour
 	}
 
 	public void Next(string state) => GetComponent<Animator>().Play(state);
+
+	// A state's key that turns an object on (the level cursor, which the level select turns off on Back).
+	public void Activate(string path) => transform.Find(path).gameObject.SetActive(true);
 }

@@ -32,8 +32,7 @@ public class BELTETRANetworkManager : NetworkManager
 
 	public const bool DISABLED = true;
 
-	public              ushort networkPort     { get; set; }
-	public IPEndPoint        HostEndPoint      => null;
+	public IPEndPoint        HostEndPoint      => NetworkServer.listenEndPoint;
 	public NetworkConnection ClientConnection;
 	public bool              Connected;
 
@@ -107,6 +106,7 @@ public class BELTETRANetworkManager : NetworkManager
 	public override void OnStopClient()
 	{
 		ClientConnection = null;
+		AlreadyAddedControllerIds.Clear();
 		base.OnStopClient();
 	}
 

@@ -57,9 +57,10 @@ public class CupManager : Manager<CupManager>
 
     public void SetCupHighscore()
     {
-        // Stores difficulty index plus one, so 0 still means no cup cleared and Hard scores 3.
-        Manager<CharacterManager>.Inst[Manager<PlayerManager>.Inst[1].Character].Highscores
-            .Find(CurrentCup, (highscore, n) => highscore.Name == n).Score = Difficulty + 1;
+        // Stores difficulty index plus one, so 0 still means no cup cleared and Hard scores 3; an easier win keeps a better score.
+        var record = Manager<CharacterManager>.Inst[Manager<PlayerManager>.Inst[1].Character].Highscores
+            .Find(CurrentCup, (highscore, n) => highscore.Name == n);
+        record.Score = Mathf.Max(record.Score, Difficulty + 1);
         Manager<SaveManager>.Inst.Save();
     }
 

@@ -496,19 +496,20 @@ public class Player : NetworkBehaviour
     #region Ults/Specials
     public void ActivateTurbo()
     {
+        int id = idActivateTurbo;
         // Only call command if run on client
         if (!isServer)
         {
-            CmdActivateTurbo(idActivateTurbo);
+            CmdActivateTurbo(id);
         }
         else
         {
             // Only call ClientRPC if run on server
-            RpcActivateTurbo(idActivateTurbo);
+            RpcActivateTurbo(id);
         }
         // Runs locally right away instead of waiting for the round trip; the id check in
         // DoActivateTurbo drops the echoed copy.
-        DoActivateTurbo(idActivateTurbo);
+        DoActivateTurbo(id);
     }
 
     [Command]

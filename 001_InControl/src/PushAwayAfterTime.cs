@@ -55,7 +55,7 @@ public class PushAwayAfterTime : MonoBehaviour
             {
                 Ball key = timesInside.Keys[j];
                 // A lerp factor of 1 returns the target angle, so LerpAmount is not used here.
-                key.SetDirectionRadians(Mathf.LerpAngle(key.Rigidbody.velocity.angle() * 57.29578f, base.transform.rotation.eulerAngles.z + 90f, 1f));
+                key.SetDirectionRadians(Mathf.LerpAngle(key.Rigidbody.velocity.angle() * 57.29578f, base.transform.rotation.eulerAngles.z + 90f, 1f) * Mathf.Deg2Rad);
                 timesInside.Values[j] = 0f;
             }
         }

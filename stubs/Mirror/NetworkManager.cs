@@ -1,4 +1,5 @@
-// Stand-in for Mirror: the network manager of a host (server and client in one process) and its callbacks.
+// Stand-in for Mirror: the network manager of a host (server and client in one process) and its callbacks;
+// a client of another process connects to networkAddress:networkPort.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -16,6 +17,8 @@ namespace Mirror
 		public GameObject playerPrefab;
 		public Transport transport;
 		public string networkAddress = "localhost";
+		// The port the host listens on (0: any free port) and the port a client connects to.
+		public ushort networkPort;
 
 		public bool isNetworkActive => NetworkServer.active || NetworkClient.active;
 
@@ -30,12 +33,14 @@ namespace Mirror
 
 		public virtual void LateUpdate()
 		{
+			NetworkServer.Update();
+			NetworkClient.Update();
 		}
 
 		// The host's client connects to its own server at once.
 		public virtual void StartHost()
 		{
-			NetworkServer.Listen();
+			NetworkServer.Listen(networkPort);
 			NetworkClient.active = true;
 			OnStartClient();
 			OnClientConnect(NetworkServer.localConnection);
@@ -45,8 +50,7 @@ namespace Mirror
 		{
 			NetworkClient.active = true;
 			OnStartClient();
-			// Joining another process at networkAddress is the networking issue's UDP handshake: until it is written
-			// no connection arrives, so neither OnClientConnect nor OnClientDisconnect is raised for a client start.
+			NetworkClient.Connect(networkAddress, networkPort);
 		}
 
 		public void StopHost()
@@ -66,8 +70,12 @@ namespace Mirror
 			if (!NetworkClient.active)
 				return;
 			OnStopClient();
+			var conn = NetworkClient.Close();
 			NetworkClient.active = false;
 			ClientScene.ready = false;
+			// A client of another process hears of its own disconnect too.
+			if (conn != null)
+				OnClientDisconnect(conn);
 		}
 
 		// Every client is not ready until it has loaded the scene and said so again.
@@ -93,11 +101,22 @@ namespace Mirror
 		{
 		}
 
-		// Readies the client and has the server add its player object (playerPrefab).
+		public virtual void OnServerConnect(NetworkConnection conn)
+		{
+		}
+
+		public virtual void OnServerDisconnect(NetworkConnection conn)
+		{
+		}
+
+		// Readies the client and has the server add its player object (playerPrefab); another process's server
+		// keeps a client's player to itself, as nothing is replicated.
 		public virtual void OnClientConnect(NetworkConnection conn)
 		{
 			if (!ClientScene.ready)
 				ClientScene.Ready(conn);
+			if (!NetworkServer.active)
+				return;
 			if (playerPrefab == null) {
 				Debug.LogError("The PlayerPrefab is empty on the NetworkManager.");
 				return;

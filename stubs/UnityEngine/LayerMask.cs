@@ -16,6 +16,13 @@ namespace UnityEngine
 		public static implicit operator int(LayerMask m) => m.mask;
 		public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
 
+		// Stand-in only: a layer the project's settings name (as Unity's tag manager holds them), before it is asked for.
+		public static void SetLayerName(int layer, string layerName)
+		{
+			while (layers.Count <= layer) layers.Add(null);
+			layers[layer] = layerName;
+		}
+
 		public static int NameToLayer(string layerName)
 		{
 			if (!layers.Contains(layerName)) layers.Add(layerName);

@@ -9,7 +9,9 @@ namespace UnityEngine
 		static float delta;
 
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		static float fixedDelta = 0.02f;
+		// Unity keeps the fixed step at 0.0001 s or more (a hit pause sets it to 0 with the time scale).
+		public static float fixedDeltaTime { get => fixedDelta; set => fixedDelta = Mathf.Max(value, 0.0001f); }
 		public static int frameCount { get; private set; }
 		public static float deltaTime => inFixedStep ? fixedDeltaTime : delta;
 		public static float unscaledDeltaTime => (float)Frame;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	[Serializable]
@@ -17,6 +18,19 @@ namespace UnityEngine.Events
 		public void Invoke()
 		{
 			foreach (var l in listeners.ToArray()) l();
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0>
+	{
+		List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+		public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+
+		public void Invoke(T0 arg0)
+		{
+			foreach (var l in listeners.ToArray()) l(arg0);
 		}
 	}
 }

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -7,8 +9,9 @@ using Xunit;
 // Boots the game through the start's own builders, as `dotnet run --project Start` does.
 static class Game
 {
-	public static void Boot(string scene = global::Boot.FirstScene)
+	public static void Boot(string scene = global::Boot.FirstScene, bool keepSaves = false)
 	{
+		if (!keepSaves) File.Delete(PlayerPrefs.FilePath);
 		Engine.Reset();
 		Menu.PlayedSplashAnimationAlready = false;
 		Menu.ScreenOnLoad = null;
@@ -24,5 +27,12 @@ static class Game
 		Engine.Frame();
 		Input.SetKey(key, false);
 		Engine.Run(thenRun);
+	}
+
+	// Saved progress goes to a file of this run, which every boot but a kept one clears.
+	static Game()
+	{
+		PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "GameTests-" + Environment.ProcessId + ".txt");
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => File.Delete(PlayerPrefs.FilePath);
 	}
 }
