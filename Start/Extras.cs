@@ -34,7 +34,8 @@ public static class Extras
 		Text(Obj("Text", attract.AttractOnlyCamera.gameObject, 0, -4), "PRESS ANY BUTTON");
 	}
 
-	// In the menu: the options bar's ways, the mode the level select plays, and the launcher that Action1 + Action2 held and Menu open.
+	// In the menu: the options bar's ways, the mode the level select plays, and the launcher that Action1 and Action2
+	// held with Menu open.
 	public static void Menu(GameObject root)
 	{
 		// The options bar keeps a cursor that it takes: each way leads back to the bar, whose handlers change the options.
@@ -65,10 +66,12 @@ public static class Extras
 		}).ToArray();
 	}
 
-	// The convention level: training offense, frozen behind a splash until a device's Action1 makes it player 1.
+	// For the convention level, in place of the versus match: training offense, frozen behind a splash until a
+	// device's Action1 makes it player 1; false for other levels.
 	public static bool ConventionMode(string level, GameObject ui)
 	{
-		if (level != Convention || !Training.Mode(Training.Levels[0], ui)) return false;
+		if (level != Convention) return false;
+		Training.Mode(Training.Levels[0], ui);
 		var versus = Obj("MagfestVersus").AddComponent<MagfestVersus>();
 		versus.WinText = Text(Obj("WinText", ui, 0, 1), "");
 		versus.RestartButton = Text(Obj("Restart", ui, 0, -1), "START: AGAIN").gameObject;

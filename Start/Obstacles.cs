@@ -43,25 +43,18 @@ public static class Obstacles
 		foreach (var pack in Object.FindObjectOfType<CharacterManager>().CharacterPacks)
 			if (!pack.PlayerPrefab.GetComponent<OffCameraTracker>())
 			{
-				icon = icon ? icon : new GameObject("TrackingIcon").MakePrefab();
-				if (!icon.GetComponent<SpriteRenderer>()) Sprite(icon);
+				if (!icon) Sprite(icon = new GameObject("TrackingIcon").MakePrefab());
 				pack.PlayerPrefab.AddComponent<OffCameraTracker>().TrackingIconPrefab = icon;
 			}
 		var ball = Arena.BallPrefab();
 		if (ball.GetComponentInChildren<StretchTowardsVelocity>()) return;
-		var stretch = Renderer(Obj("Stretch", ball)).gameObject;
+		var stretch = Obj("Stretch", ball);
+		stretch.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
 		stretch.AddComponent<MeshFilter>();
 		var s = stretch.AddComponent<StretchTowardsVelocity>();
 		s.RigidbodyToUse = ball.GetComponent<Rigidbody2D>();
 		s.VelocityToStretchiness = new AnimationCurve(new Keyframe(0, 0), new Keyframe(10, 1));
 		s.ImpactStretchinessMultiplier = new AnimationCurve(new Keyframe(0, 2), new Keyframe(0.3f, 1));
-	}
-
-	static MeshRenderer Renderer(GameObject go)
-	{
-		var mesh = go.AddComponent<MeshRenderer>();
-		mesh.sharedMaterial = new Material((Shader)null);
-		return mesh;
 	}
 
 	static BoxCollider2D Box(GameObject go, float w, float h, bool trigger = false)
@@ -142,14 +135,12 @@ public static class Obstacles
 	static void Junk()
 	{
 		Obj("ZManager").AddComponent<ZManager>().ZMax = 10;
-		Obj("Floor", null, 0, 0).AddComponent<ZForced>().Z = 20;
+		Obj("Floor").AddComponent<ZForced>().Z = 20;
 		var animated = Obj("JunkHeap", null, -3.5f, -2.5f);
 		Box(animated, 1.2f, 1.2f);
 		Sprite(animated);
-		Animate(animated, Clip("JunkSunk", 1), Clip("JunkRise", 0.5f));
 		var heap = animated.AddComponent<JunkObstacle>();
-		heap.OffAnimation = Clip("JunkSunk", 1);
-		heap.OnAnimation = Clip("JunkRise", 0.5f);
+		Animate(animated, heap.OffAnimation = Clip("JunkSunk", 1), heap.OnAnimation = Clip("JunkRise", 0.5f));
 		var simple = Obj("JunkPile", null, 3.5f, -2.5f);
 		Box(simple, 1.2f, 1.2f);
 		Sprite(simple);
@@ -166,8 +157,8 @@ public static class Obstacles
 		heap.OffSound = pile.OffSound = "JunkOff";
 	}
 
-	// A gate of three breakable pegs (two hits each) in front of goal side; broken pegs teleport back after six
-	// seconds, or when a goal resets.
+	// A gate of three breakable pegs (two damaging hits each) in front of a goal; broken pegs teleport back after six
+	// seconds, damaged ones when a goal resets.
 	static void Pegs(int side)
 	{
 		var gate = Obj("PegGate", null, side * (Arena.Width - 3.5f));
@@ -208,13 +199,12 @@ public static class Obstacles
 				new AnimationEvent[0]).ToArray();
 	}
 
-	// Crystals that chime and flash when the puck hits them, lighting the garden floor near each flash, a sweeping
+	// Crystals that chime and flash when the puck hits them, the flashes lighting the garden floor under a sweeping
 	// wipe, a wave between the crystals, and the music that turns final with 30 s left.
 	static void Garden()
 	{
 		var floor = Obj("GardenFloor");
 		Sprite(floor).sharedMaterial = new Material((Shader)null);
-		floor.AddComponent<ProximityTarget>().Radius = 0;
 		floor.AddComponent<ProximityWipe>();
 		floor.AddComponent<ProximityFader>();
 		var flash = new GameObject("Flash").MakePrefab();

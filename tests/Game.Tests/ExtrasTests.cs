@@ -59,7 +59,7 @@ public class ExtrasTests
 		Assert.Equal((GameMode.Elimination, 3, 2), (match.Mode, match.PointsRequired, match.Pucks));
 	}
 
-	// G12: 30 s without input from a keyboard puts four AI players in a strikes match; a key brings the menu back.
+	// G12 (with --attract): 30 s without keyboard input put four AI players in a strikes match; a key brings the menu back.
 	[Fact]
 	public void AttractModePlaysUntilAKeyIsPressed()
 	{
