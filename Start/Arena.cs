@@ -96,7 +96,7 @@ public static class Arena
 		helper.PuckOffSpritesPerMode = new[] { Art("ResultsPuckOn"), Art("ResultsPuckOff"), Art("ResultsPuckOff") };
 		helper.GeneralAlpha = 0.8f;
 		helper.ResultsObj = ResultsPrefab();
-		helper.ResultsParent = ui.transform;
+		helper.ResultsParent = mode.transform;
 		Specials.Scene();
 		Obstacles.Build(level);
 	}

@@ -93,7 +93,7 @@ public static class Training
 		helper.PuckOffSpritesPerMode = new[] { Art("ResultsPuckOn"), Art("ResultsPuckOff"), Art("ResultsPuckOff") };
 		helper.GeneralAlpha = 0.8f;
 		helper.ResultsObj = Arena.ResultsPrefab();
-		helper.ResultsParent = ui.transform;
+		helper.ResultsParent = go.transform;
 		helper.ForceMode2Text = modes[index];
 
 		// From the menu player 1 has no goal slot: its spawn point is goal 1's first.

@@ -53,7 +53,7 @@ public class TrainingTests
 
 	static void AssertResults(int score)
 	{
-		var results = GameObject.Find("Main Camera/UI/Results(Clone)/RightPanel/ScoreText");
+		var results = UnityEngine.Object.FindObjectOfType<ResultsUIHelper>().ResultsParent.Find("Results(Clone)/RightPanel/ScoreText");
 		Assert.Equal(score.ToString(), results.GetComponent<TextMesh>().text);
 		var finish = (Dictionary<string, object>)Analytics.Sent.Last(e => e.Key == "finish_training").Value;
 		Assert.Equal(score, finish["score"]);

@@ -148,9 +148,9 @@ public class VersusTests
 		Assert.Equal(mode == GameMode.Elimination, !GameObject.Find("Goal2").GetComponent<Collider2D>().isTrigger);
 		Assert.Equal(mode == GameMode.Regulation, P(2).gameObject.activeSelf);
 		Engine.Run(1);
-		Assert.Equal("P1 WINS!", Text("Main Camera/UI/Results(Clone)/FirstPlayerUpperBar/Frame/Text"));
-		Assert.Equal("P2 Nebula", Text("Main Camera/UI/Results(Clone)/SecondPlayer/NameFrame/Text"));
-		Assert.Equal(mode.ToString(), Text("Main Camera/UI/Results(Clone)/RightPanel/ModeText"));
+		Assert.Equal("P1 WINS!", Text("StandardMode/Results(Clone)/FirstPlayerUpperBar/Frame/Text"));
+		Assert.Equal("P2 Nebula", Text("StandardMode/Results(Clone)/SecondPlayer/NameFrame/Text"));
+		Assert.Equal(mode.ToString(), Text("StandardMode/Results(Clone)/RightPanel/ModeText"));
 		if (mode == GameMode.Elimination) return;
 
 		Game.Press(KeyCode.Space, 1);
@@ -160,7 +160,7 @@ public class VersusTests
 		HitIntoGoal2();
 		Engine.Run(1);
 		Game.Press(KeyCode.D);
-		Assert.Equal("New Match", Text("Main Camera/UI/Results(Clone)/ContinueButton/Text"));
+		Assert.Equal("New Match", Text("StandardMode/Results(Clone)/ContinueButton/Text"));
 		Game.Press(KeyCode.Space, 1.5f);
 		Assert.Equal(Boot.FirstScene, Scene);
 		Assert.Equal("OnCharacters", MenuState);
