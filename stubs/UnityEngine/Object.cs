@@ -53,7 +53,6 @@ namespace UnityEngine
 			=> (T)Clone(original, parent, worldPositionStays, null, null);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
 			=> (T)Clone(original, parent, false, position, rotation);
-		public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
 
 		static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
 		{
