@@ -18,7 +18,7 @@ namespace DraraNor {
 		// A controller for the relay at config.stunServerEndPoint, with its TURN extension.
 		public Stun.Controller AddRelayController(ControllerConfig config) {
 			var controller = new Stun.Controller(config);
-			var turn = new TurnExtension(config.stunServerEndPoint);
+			var turn = new TurnExtension();
 			turn.handleChannelData = true;
 			controller.AddExtension(turn);
 			stunControllers.Add(controller);

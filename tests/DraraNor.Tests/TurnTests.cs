@@ -73,6 +73,36 @@ public class TurnTests
 	}
 
 	[Fact]
+	public async Task AllocateAnsweredTryAlternateMovesTheRelayToTheAlternateServer()
+	{
+		// A stand-in first server on another loopback address and the same port, answering 300 with the real server.
+		var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+		socket.Bind(new IPEndPoint(IPAddress.Parse("127.0.0.2"), TurnServer.EndPoint.Port));
+		using var first = new Controller(new ControllerConfig(TurnServer.EndPoint), socket, null);
+		var probe = new Probe();
+		var asked = new List<ushort>();
+		probe.onRequest = (request, source) => {
+			asked.Add(request.MessageMethod.value);
+			var header = new MessageHeader(new MessageType(MessageClass.ErrorResponse, request.MessageMethod), 0, request.TransactionID);
+			first.Send(new Message(header, new List<Attribute> {
+				new AttributeErrorCode(DraraNor.Stun.AttributeType.ErrorCode, 300, "Try Alternate"),
+				new AttributeMappedAddress(DraraNor.Stun.AttributeType.AlternateServer, 0, TurnServer.Address) }), null, null, source);
+			return true;
+		};
+		first.AddExtension(probe);
+
+		using var server = new Server();
+		server.AddRelayController(new ControllerConfig((IPEndPoint)socket.LocalEndPoint, TurnServer.User, TurnServer.Password));
+		Assert.Equal(TurnServer.Address, (await Allocate(server)).Address);
+		// The free goes to the alternate server too, which answers it.
+		var revoked = new TaskCompletionSource<Message>();
+		server.stunControllers[0].AddExtension(new Probe { onResponse = m => revoked.TrySetResult(m) });
+		server.DisconnectFromRelay();
+		Assert.Equal(MessageClass.SuccessResponse, (await Await(revoked.Task)).MessageClass);
+		Assert.Equal(new[] { MessageMethod.ALLOCATE }, asked);
+	}
+
+	[Fact]
 	public async Task PeerDataCrossesTheRelayBothWays()
 	{
 		using var game = new UdpClient(new IPEndPoint(TurnServer.Address, 0));
@@ -126,7 +156,7 @@ public class TurnTests
 
 		var relayEndPoint = new IPEndPoint(TurnServer.Address, relay.localEndPoint.Port);
 		using var controller = new Controller(new ControllerConfig(relayEndPoint));
-		var turn = new TurnExtension(relayEndPoint);
+		var turn = new TurnExtension();
 		controller.AddExtension(turn);
 		var allocated = new TaskCompletionSource<Message>();
 		var lost = new TaskCompletionSource<Message>();
@@ -145,7 +175,7 @@ public class TurnTests
 	public async Task UnknownSessionGuidIsLeftOutOfTheResentAllocate()
 	{
 		using var controller = new Controller(new ControllerConfig(TurnServer.EndPoint, TurnServer.User, TurnServer.Password));
-		var turn = new TurnExtension(TurnServer.EndPoint);
+		var turn = new TurnExtension();
 		controller.AddExtension(turn);
 		var done = new TaskCompletionSource<Message>();
 		turn.SendAllocateRequest(m => done.TrySetResult(m), m => done.TrySetException(new Exception("error " + m?.GetErrorCode()?.errorCode)), null, Guid.NewGuid().ToByteArray());
@@ -163,7 +193,7 @@ public class TurnTests
 		var data = new List<(string, IPEndPoint)>();
 		config.multiplexedDataHandler = (attribute, source) => data.Add((Convert.ToHexString(attribute.AsArray()), source));
 		using var controller = new Controller(config);
-		var turn = new TurnExtension(relay);
+		var turn = new TurnExtension();
 		turn.handleChannelData = true;
 		controller.AddExtension(turn);
 		var peer = new IPEndPoint(TurnServer.Address, 40000);

@@ -346,7 +346,7 @@ namespace DraraNor.Ice
 			sc.origin = relayOrigin;
 
 			var newStunController = new Stun.Controller(sc, socket, onFatalError);
-			var turnMessageExtension = new TurnExtension(relayServerEndPoint);
+			var turnMessageExtension = new TurnExtension();
             turnMessageExtension.handleChannelData = true;
 			newStunController.AddExtension(turnMessageExtension);
 			newStunController.AddExtension(new IceExtension(this));

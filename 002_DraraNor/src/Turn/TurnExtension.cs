@@ -17,7 +17,8 @@ namespace DraraNor.Turn {
 		const int BINDING_REFRESH = 240 * 1000;
 		const ushort FIRST_CHANNEL = 0x4000;
 
-		readonly IPEndPoint relayServerEndPoint;
+		// The controller's server: it moves there when the server answers 300 Try Alternate.
+		IPEndPoint relayServerEndPoint { get { return stunController.config.stunServerEndPoint; } }
 		public bool handleChannelData;
 
 		readonly object allocationLock = new object();
@@ -29,10 +30,6 @@ namespace DraraNor.Turn {
 		readonly Dictionary<IPEndPoint, Timer> bindings = new Dictionary<IPEndPoint, Timer>();
 		readonly Dictionary<ushort, IPEndPoint> peerByChannel = new Dictionary<ushort, IPEndPoint>();
 		readonly Dictionary<IPEndPoint, ushort> boundChannels = new Dictionary<IPEndPoint, ushort>();
-
-		public TurnExtension(IPEndPoint relayServerEndPoint) {
-			this.relayServerEndPoint = relayServerEndPoint;
-		}
 
 		public override int GetExtensionPriority() {
 			return 20;
