@@ -12,6 +12,9 @@ public static class Arena
 {
 	public const float Width = 8, Height = 4.5f;
 	public const int AILayer = 28;
+	// The walls' layer: one that the AI's obstacle casts see, and not the Default layer (the players') that the specials'
+	// temporary layer passes through.
+	public const int WallLayer = 8;
 
 	// The sound ids that the arena's inspector values name.
 	public static readonly string[] Sounds = {
@@ -107,6 +110,7 @@ public static class Arena
 		foreach (var (x, y, w, h) in new[] { (-Width - 0.5f, 0f, 1f, 2 * Height + 2), (Width + 0.5f, 0f, 1f, 2 * Height + 2), (0f, Height + 0.5f, 2 * Width + 2, 1f), (0f, -Height - 0.5f, 2 * Width + 2, 1f) })
 		{
 			var wall = Obj("Wall", walls, x, y);
+			wall.layer = WallLayer;
 			wall.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
 		}
 	}

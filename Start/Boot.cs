@@ -27,7 +27,10 @@ public static class Boot
 		foreach (var level in Training.Levels) SceneManager.RegisterBuilder(level, () => Scene(level, () => Arena.Build(level)));
 		SceneManager.RegisterBuilder(Extras.Convention, () => Scene(Extras.Convention, () => Arena.Build(Extras.Convention)));
 		SceneManager.RegisterFallbackBuilder(name => Scene(name, () => Arena.Build(name)));
-		SceneManager.RegisterBuilder(Lobby.Name, Lobby.Build);
+		SceneManager.RegisterBuilder(Lobby.Name, () => {
+			Console.WriteLine("== scene " + Lobby.Name);
+			Lobby.Build();
+		});
 		SceneManager.LoadScene(scene);
 	}
 
@@ -68,8 +71,8 @@ public static class Boot
 
 		var players = Child<PlayerManager>(root);
 		players.SlotColors = new[] { Color.gray, Color.red, Color.blue, Color.green, new Color(1, 0.9f, 0) };
-		// Started in a level, each player takes slot A of the goal of its number.
-		players.PlayerPacks = Enumerable.Range(0, 4).Select(i => new PlayerPack { GoalSlot = startAnywhere ? (GoalSlot)(i * 2) : GoalSlot.None }).ToArray();
+		// Each player takes slot A of the goal of its number, the default that the level select resets to.
+		players.PlayerPacks = Enumerable.Range(0, 4).Select(i => new PlayerPack { GoalSlot = (GoalSlot)(i * 2) }).ToArray();
 		players.StartAnywhereMode = startAnywhere;
 
 		var characters = Child<CharacterManager>(root).CharacterPacks = CharacterManager.CHARACTER_NAMES.Select((name, i) => new CharacterPack {

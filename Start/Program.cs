@@ -69,6 +69,8 @@ public static class Program
 			if ((port != null || Lobby.Join != null) && ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
 			if (frame % screenFrames == 0 && frame < frames) Print(Screen());
 		}
+		// Unity writes the PlayerPrefs when the application quits.
+		PlayerPrefs.Save();
 		Print(Screen());
 		return 0;
 	}
@@ -121,7 +123,12 @@ public static class Program
 			if (b.velocity != Vector2.zero) lines.Add($"  body {Path(b.transform)}: {b.position.x:F2}, {b.position.y:F2}");
 		foreach (var p in UnityEngine.Object.FindObjectsOfType<MirrorExamplePlayer>()) lines.Add($"  player {Path(p.transform)}: {p.transform.position.x:F2}, {p.transform.position.y:F2}");
 		foreach (var label in GUI.Draw()) lines.Add("  gui " + Flat(label));
+		var camera = Camera.main;
+		if (camera) lines.Add($"  camera: {camera.transform.position.x:F2}, {camera.transform.position.y:F2} size {camera.orthographicSize:F2}");
 		lines.Add("  sounds: " + string.Join(", ", AudioSource.TakeStarted()));
+		var loops = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying && a.loop).Select(a => a.clip.name).ToList();
+		if (loops.Count > 0) lines.Add("  loops: " + string.Join(", ", loops));
+		if (AudioListener.volume == 0) lines.Add("  muted");
 		return lines;
 	}
 

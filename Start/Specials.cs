@@ -62,6 +62,7 @@ public static class Specials
 				blocker.BlockTemporaryLayer = 1 << TemporaryLayer;
 				blocker.BlockCenterOffset = new Vector2(0, 2);
 				blocker.BlockCirclecastRadius = 0.4f;
+				blocker.BlockCirclecastLayers = 1 | 1 << Arena.WallLayer;
 				blocker.BlockIndicatorPrefab = new GameObject("RockIndicator").MakePrefab();
 				Animate(blocker.BlockIndicatorPrefab, Clip("RockIndicator", 0.5f));
 				Sprite(blocker.BlockIndicatorPrefab);
@@ -188,7 +189,7 @@ public static class Specials
 		var s = spirit.AddComponent<SoulStrikeSpirit>();
 		s.StreakPrefab = new GameObject("Streak").MakePrefab();
 		Sprite(s.StreakPrefab);
-		s.RaycastMask = 1;
+		s.RaycastMask = 1 | 1 << Arena.WallLayer;
 		s.FreezeTimescale = new AnimationCurve(new Keyframe(0, 0.05f), new Keyframe(0.8f, 0.05f), new Keyframe(1, 1));
 		s.OnActivateSound = "SoulStrikeHit";
 		return spirit;
@@ -199,7 +200,7 @@ public static class Specials
 	{
 		if (orb) return orb;
 		orb = new GameObject("SpecialOrb").MakePrefab();
-		orb.AddComponent<Rigidbody2D>().mass = 0.01f;
+		orb.AddComponent<Rigidbody2D>();
 		var trigger = orb.AddComponent<CircleCollider2D>();
 		trigger.radius = 0.2f;
 		trigger.isTrigger = true;

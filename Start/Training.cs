@@ -95,11 +95,6 @@ public static class Training
 		helper.ResultsObj = Arena.ResultsPrefab();
 		helper.ResultsParent = go.transform;
 		helper.ForceMode2Text = modes[index];
-
-		// From the menu player 1 has no goal slot: its spawn point is goal 1's first.
-		var spawn = Obj("SpawnTraining", null, -Arena.Width + 2, 1.2f).AddComponent<SpawnPoint>();
-		spawn.slot = GoalSlot.None;
-		spawn.initialFacing = Direction.Right;
 		return true;
 	}
 

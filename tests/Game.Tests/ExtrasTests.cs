@@ -102,16 +102,19 @@ public class ExtrasTests
 		Assert.Equal(0, Time.timeScale);
 	}
 
-	// G12: Action1 and Action2 held with Menu open the secret menu, Down twice and Menu load its third scene.
+	// G12: Action1 and Action2 held with Menu on the main screen open the secret menu, Down twice and Menu load its third
+	// scene, where player 1 stands at goal 1 and moves with its keys.
 	[Fact]
 	public void SceneLauncherLoadsTheChosenScene()
 	{
 		Game.Boot();
 		Engine.Run(1.5f);
+		Game.Press(KeyCode.Space, 1);
 		Input.SetKey(KeyCode.Space, true);
 		Input.SetKey(KeyCode.LeftControl, true);
 		Engine.Frame();
-		Game.Press(KeyCode.LeftShift, 0);
+		// Action1 on the main screen also picks versus, which joins player 1 a second later.
+		Game.Press(KeyCode.LeftShift, 1.5f);
 		Input.SetKey(KeyCode.Space, false);
 		Input.SetKey(KeyCode.LeftControl, false);
 		var drawn = GUI.Draw();
@@ -119,11 +122,16 @@ public class ExtrasTests
 		Assert.Equal(Object.FindObjectOfType<SceneLauncher>().Scenes, drawn.Skip(3));
 		Game.Press(KeyCode.S);
 		Game.Press(KeyCode.S);
-		Game.Press(KeyCode.LeftShift, 1);
+		Game.Press(KeyCode.LeftShift, 2);
 		Assert.Equal("Japan3Elbow", scene);
 		Assert.Empty(GUI.Draw());
 		Assert.True(Manager<PlayerManager>.Inst.StartAnywhereMode);
 		Assert.All(Manager<PlayerManager>.Inst.PlayerPacks, pack => Assert.Equal(PlayerStatus.Joined, pack.Status));
+		var p1 = Player.AllInCurrentScene.Single(p => p.Id == 1).transform;
+		Assert.Equal(GameObject.Find("Spawn1A").transform.position.x, p1.position.x, 0.1f);
+		Input.SetKey(KeyCode.D, true);
+		Engine.Run(0.5f);
+		Assert.True(p1.position.x > GameObject.Find("Spawn1A").transform.position.x + 1);
 	}
 
 	// Up and Down step through Resume and Quit and wrap at both ends; Action1 on Resume resumes.

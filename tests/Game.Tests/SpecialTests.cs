@@ -72,7 +72,13 @@ public class SpecialTests
 		Place(P(2), -1.4f, -0.1f);
 		Puck.NetworkFreezeTimer = 0;
 		Place(Puck, -4.3f, 2.2f);
+		var log = new System.IO.StringWriter();
+		var console = System.Console.Out;
+		System.Console.SetOut(log);
 		Special(thenRun: 2);
+		System.Console.SetOut(console);
+		// The pool sends its fires OnObtain and OnRelease, which need no receiver.
+		Assert.DoesNotContain("has no receiver", log.ToString());
 		Assert.Equal(0, P(1).FreezeTimer);
 		Assert.InRange(P(2).FreezeTimer, 2.5f, 4);
 		Assert.InRange(Puck.FreezeTimer, 4.5f, 6);

@@ -144,6 +144,13 @@ public class TrainingTests
 		Manager<SaveManager>.Inst.ForceClear();
 		OpenTrainingScreen(keepSaves: true);
 		Assert.Equal("0", Shown("Offense", "Highscore"));
+
+		// The start writes the saves when its loop ends, as Unity does on quitting: here on a short offense's results.
+		File.Delete(PlayerPrefs.FilePath);
+		Engine.Reset();
+		SceneManager.sceneLoaded += (scene, _) => { if (UnityEngine.Object.FindObjectOfType<TrainingOffenseMode>() is { } mode) mode.TimeLimit = 1; };
+		Program.Main(new[] { "--scene", "TrainingOffense", "--seconds", "6", "--screen-every", "0" });
+		Assert.Contains("Overall - TrainingMatches\t1", File.ReadAllLines(PlayerPrefs.FilePath).Select(l => l.Substring(2)));
 	}
 
 	// The rank counts the thresholds (5, 10, 20) that the best score reaches; each rank above the first adds a medal.
