@@ -133,12 +133,12 @@ public class TurnTests
 	[Fact]
 	public async Task AllocationIsRefreshedBeforeItsLifetimeEndsAndLostOn437()
 	{
-		// A stand-in relay that grants one second at a time and refuses the second refresh.
+		// A stand-in relay that grants three seconds at a time and refuses the second refresh.
 		using var relay = new Controller(new ControllerConfig(TurnServer.EndPoint));
 		var probe = new Probe();
 		var times = new List<long>();
 		probe.onRequest = (request, source) => {
-			var attributes = new List<Attribute> { new AttributeInt(AttributeType.Lifetime, 1) };
+			var attributes = new List<Attribute> { new AttributeInt(AttributeType.Lifetime, 3) };
 			var messageClass = MessageClass.SuccessResponse;
 			if (request.MessageMethod == MessageMethod.Allocate)
 				attributes.Add(new AttributeXORMappedAddress(AttributeType.XORRelayedAddress, 50000, TurnServer.Address));
@@ -166,9 +166,9 @@ public class TurnTests
 		await Await(allocated.Task);
 		Assert.Equal(437, (await Await(lost.Task)).GetErrorCode().errorCode);
 		Assert.Equal(2, times.Count);
-		// Each refresh at about half of the granted second.
-		Assert.InRange(times[0] - allocatedAt, 300, 999);
-		Assert.InRange(times[1] - times[0], 300, 999);
+		// Each refresh at about half of the granted three seconds, before they run out.
+		Assert.InRange(times[0] - allocatedAt, 1000, 2999);
+		Assert.InRange(times[1] - times[0], 1000, 2999);
 	}
 
 	[Fact]
