@@ -56,6 +56,7 @@ public static class Arena
 		var source = music.AddComponent<AudioSource>();
 		source.clip = new AudioClip("LevelMusic", 120);
 		source.loop = true;
+		source.playOnAwake = true;
 		var intensify = music.AddComponent<IntensifyMusic>();
 		intensify.Jingle = new AudioClip("IntensifyJingle", 2);
 		intensify.IntenseMusic = new AudioClip("IntenseMusic", 120);

@@ -25,7 +25,7 @@ namespace UnityEngine
 		static readonly List<string> started = new List<string>();
 		public AudioClip clip;
 		public float volume = 1, pitch = 1, panStereo, time;
-		public bool loop, mute;
+		public bool loop, mute, playOnAwake;
 		bool playing, paused;
 
 		public bool isPlaying => playing && !paused;
@@ -65,6 +65,9 @@ namespace UnityEngine
 			if (loop && clip.length > 0) time %= clip.length;
 			else Stop();
 		}
+
+		// Unity's Play On Awake: the source plays each time it is enabled.
+		void OnEnable() { if (playOnAwake) Play(); }
 
 		void OnDisable() => Stop();
 	}

@@ -219,13 +219,16 @@ public class ObstacleTests
 
 	static AudioInstance[] Playing(string clip) => Object.FindObjectsOfType<AudioInstance>().Where(i => i.CurrentAudioClip?.name == clip).ToArray();
 
-	// G15: sounds play by id from their blank clips (an unknown id plays nothing); a named loop outlasts its clip
+	// G15: a level's music plays from its load, as Unity's Play On Awake does;
+	// sounds play by id from their blank clips (an unknown id plays nothing); a named loop outlasts its clip
 	// until stopped by name; instant and full pauses; a time-scaled sound's pitch follows a time-scale request;
 	// many of one clip share the maximum volume and get pan zones; the music intensifies with a jingle and turns
 	// final at its time remaining, fading across.
 	[Fact]
 	public void Audio()
 	{
+		Match("Japan2SnakeEyes");
+		Assert.True(GameObject.Find("Music").GetComponent<AudioSource>().isPlaying);
 		Match("Crystal4ShimmeringGarden");
 		var audio = Object.FindObjectOfType<AudioManager>();
 		audio.Play("Goal");
