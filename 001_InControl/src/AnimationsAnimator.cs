@@ -75,11 +75,14 @@ public class AnimationsAnimator : MonoBehaviour
         if (!string.IsNullOrEmpty(TurboAnimationName))
         {
             animator.Play(TurboAnimationName);
+            // Play switches the state at the next animator update; updating now makes the clip
+            // info read below the turbo's.
+            animator.Update(0f);
             turboAnimationLength = animator.GetCurrentAnimatorClipInfo(0)[0].clip.length;
         }
         // Movement returns after TurboMovementDisabledTime and the old state after the clip
-        // length. For example, 0.3 and 1.0 give movement at 0.3 s and the old state at 1.0 s. With
-        // no TurboAnimationName the length stays 0.
+        // length, if the turbo still plays then. For example, 0.3 and 1.0 give movement at 0.3 s
+        // and the old state at 1.0 s. With no TurboAnimationName the length stays 0.
         StartCoroutine(SetMovementEnabledAndPlayAnimAfterDifferentDelays(TurboMovementDisabledTime, turboAnimationLength, oldAnimHash));
     }
 
@@ -94,6 +97,8 @@ public class AnimationsAnimator : MonoBehaviour
 
         yield return new WaitForSeconds(playAnimDelay - movementEnabledDelay);
 
-        animator.Play(animHash);
+        // An animation played since has replaced the turbo, so the old state is not brought back.
+        if (animator.GetCurrentAnimatorStateInfo(0).IsName(TurboAnimationName))
+            animator.Play(animHash);
     }
 }

@@ -322,11 +322,10 @@ public class AnimationsSpine : MonoBehaviour
         skeletonAnimation.transform.localScale = new Vector3(1, 1, 1);
 
         float animTime = 0f;
+        oldAnimationData = skeletonAnimation.skeletonDataAsset;
+        oldAnimationName = skeletonAnimation.AnimationName;
         if (!string.IsNullOrEmpty(TurboAnimationName))
         {
-            oldAnimationData = skeletonAnimation.skeletonDataAsset;
-            oldAnimationName = skeletonAnimation.AnimationName;
-
             if (TurboAnimationData != null)
             {
                 skeletonAnimation.skeletonDataAsset = TurboAnimationData;

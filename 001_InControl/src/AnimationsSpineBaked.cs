@@ -126,6 +126,9 @@ public class AnimationsSpineBaked : MonoBehaviour
         if (!string.IsNullOrEmpty(TurboAnimationName))
         {
             currentAnimator.Play(TurboAnimationName);
+            // Play switches the state at the next animator update; updating now makes the clip
+            // info read below the turbo's.
+            currentAnimator.Update(0f);
             turboAnimationLength = currentAnimator.GetCurrentAnimatorClipInfo(0)[0].clip.length;
         }
 
@@ -143,7 +146,9 @@ public class AnimationsSpineBaked : MonoBehaviour
 
         yield return new UnityEngine.WaitForSeconds(playAnimDelay - movementEnabledDelay);
 
-        // The saved state is played on whichever animator is current when the wait ends.
-        currentAnimator.Play(oldAnimHash);
+        // The saved state is played on whichever animator is current when the wait ends, unless an
+        // animation played since has replaced the turbo.
+        if (currentAnimator.GetCurrentAnimatorStateInfo(0).IsName(TurboAnimationName))
+            currentAnimator.Play(oldAnimHash);
     }
 }

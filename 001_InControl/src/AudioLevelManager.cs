@@ -52,8 +52,8 @@ public class AudioLevelManager : Manager<AudioLevelManager>
             var instances = volumeInstanceMap.Values[c];
             float totalVolume = instances.Sum((instance) => instance.OriginalVolume);
             // For example, MaxVolume 5 and four instances at 2 give a total of 8 and a ratio of
-            // 0.625, so each plays at 1.25. A total of 0 gives an infinite ratio and no change. A
-            // total under MaxVolume leaves the volumes untouched.
+            // 0.625, so each plays at 1.25. A total of 0 gives an infinite ratio. A total under
+            // MaxVolume plays each at its original volume again.
             float volumeRatio = MaxVolume / totalVolume;
             if (volumeRatio < 1f)
             {
@@ -62,9 +62,16 @@ public class AudioLevelManager : Manager<AudioLevelManager>
                     instance.audio.volume = instance.OriginalVolume * volumeRatio;
                 }
             }
+            else
+            {
+                foreach (var instance in instances)
+                {
+                    instance.audio.volume = instance.OriginalVolume;
+                }
+            }
         }
 
-        // for each active audio instance, if number of instances > num instances needed for extra pan zones,
+        // for each active audio instance, if number of instances >= num instances needed for extra pan zones,
         // increase number of pan zones
         panningInstances.Clear();
         foreach (var instance in AudioInstances)
@@ -75,10 +82,10 @@ public class AudioLevelManager : Manager<AudioLevelManager>
             }
         }
 
-        int numPanZones = 0;
+        int numPanZones = 1;
         foreach (var c in PanBucketCounts)
         {
-            if (panningInstances.Count > c)
+            if (panningInstances.Count < c)
             {
                 break;
             }
@@ -86,7 +93,7 @@ public class AudioLevelManager : Manager<AudioLevelManager>
             numPanZones++;
         }
 
-        numPanZones = Mathf.Max(numPanZones, PanZones.Length);
+        numPanZones = Mathf.Min(numPanZones, PanZones.Length);
         currentPanZones.Clear();
         // Cases 1 to 4 read PanZones up to index 4, so they need at least five entries. The
         // default case uses every entry.

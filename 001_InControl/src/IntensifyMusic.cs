@@ -21,6 +21,7 @@ public class IntensifyMusic : MonoBehaviour
     {
         if (!HasIntensified || force)
         {
+            HasIntensified = true;
             // Stops a transition already in progress so two coroutines do not fight over the clip.
             StopAllCoroutines();
             StartCoroutine(TransitionToIntenseMusic());

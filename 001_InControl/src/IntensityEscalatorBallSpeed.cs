@@ -10,6 +10,8 @@ public class IntensityEscalatorBallSpeed : MonoBehaviour {
         // Every ball resets the shared clock on reset and starts it on its first direction set, so
         // any ball's reset restarts the curve.
         Manager<BallManager>.Inst.RegisterOnBallInstantiated((ball) => {
+            // A new ball gets the current bonus, which Update takes off again before adding the next.
+            ball.NetworkCurrentBaseSpeed += previousExtraMinBallSpeed;
             ball.OnBallReset += theBall => {
                 TimeSinceGameStart = 0f;
                 GameStarted = false;

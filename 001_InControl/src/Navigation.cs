@@ -52,9 +52,9 @@ public class Navigation
             // HITS is shared and holds 20 entries, so any hits beyond 20 are dropped, and the
             // method is not reentrant.
             int numHits = Physics2D.BoxCast(currentPos, castSize, 0, diff, ALL_COLLIDERS_CONTACTFILTER, HITS, distance);
-            // The direct path counts as clear only when the single hit is the ignored object; zero
-            // hits falls through to the rotated search.
-            if (numHits == 1 && HITS[0].collider.gameObject == originObjectToIgnore)
+            // The direct path counts as clear when nothing is hit or the single hit is the ignored
+            // object; otherwise the rotated search runs.
+            if (numHits == 0 || numHits == 1 && HITS[0].collider.gameObject == originObjectToIgnore)
             {
                 dir = diff;
                 dirDistance = 0;

@@ -299,7 +299,7 @@ public class PlayerChargeRacketComponent : MonoBehaviour
             {
                 DoNewSwing(false, true);
             }
-            else if (CanChainSwing && !player.IsMirrorSentry && Mathf.Abs(CurrentSwingRotation - PreviousSwingRotation) >= chainDifference)
+            else if (CanChainSwing && !player.IsMirrorSentry && Mathf.Abs(Mathf.DeltaAngle(PreviousSwingRotation, CurrentSwingRotation)) >= chainDifference)
             {
                 if (player.InputDevice.Direction.Vector != Vector2.zero)
                 {

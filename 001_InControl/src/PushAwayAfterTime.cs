@@ -38,14 +38,14 @@ public class PushAwayAfterTime : MonoBehaviour
 
     private void FixedUpdate()
     {
-        // Removing at i without decrementing skips the entry that shifts into slot i for this
-        // pass.
+        // Removing at i steps the index back, so the entry that shifts into slot i is checked too.
         for (int i = 0; i < stillInside.Count; i++)
         {
             if (!stillInside.Values[i])
             {
                 timesInside.RemoveAt(i);
                 stillInside.RemoveAt(i);
+                i--;
             }
         }
         for (int j = 0; j < timesInside.Count; j++)

@@ -65,7 +65,7 @@ public class SMAfterburner : NetworkBehaviour
 
     private void playTurboSound()
     {
-        Manager<AudioManager>.Inst.PlayLoop(ActivatedSound, null);
+        Manager<AudioManager>.Inst.PlayLoop(ActivatedSound, "afterburner" + GetInstanceID());
     }
 
     public void ActivateSpecial()
@@ -117,6 +117,7 @@ public class SMAfterburner : NetworkBehaviour
             chargeRacket.CanChainSwing = false;
 
             effect.SetActive(false);
+            Manager<AudioManager>.Inst.StopInstance("afterburner" + GetInstanceID());
 
             racketCollider.size = originalRacketSize;
             racket.Disable();

@@ -135,11 +135,16 @@ public class SMBlackHole : NetworkBehaviour
 
         if (blackHole)
         {
-            // Rising edge of the remaining time restarts the animation and sound on every peer.
+            // Rising edge of the remaining time restarts the animation and sound on every peer; the
+            // falling edge stops the sound.
             if (prevDurationRemaining <= 0f && DurationRemaining > 0f)
             {
                 blackHoleAnim.PlayFromBeginning("BlackHole");
                 Manager<EventManager>.Inst.Delay(playTurboSound, SoundDelay);
+            }
+            else if (prevDurationRemaining > 0f && DurationRemaining <= 0f)
+            {
+                Manager<AudioManager>.Inst.StopInstance("blackHole" + GetInstanceID());
             }
             blackHole.SetActive(DurationRemaining > 0f);
         }
@@ -201,7 +206,7 @@ public class SMBlackHole : NetworkBehaviour
 
     private void playTurboSound()
     {
-        Manager<AudioManager>.Inst.PlayLoop(ActivatedSound, null);
+        Manager<AudioManager>.Inst.PlayLoop(ActivatedSound, "blackHole" + GetInstanceID());
     }
 
     public void ActivateSpecial()

@@ -31,7 +31,8 @@ public class SpineAnimationDelay : MonoBehaviour
         if (CurrentDelay == 0)
             CurrentDelay = Mathf.Lerp(MinDelay, MaxDelay, Random.value);
 
-        anim.timeScale = 0f;
+        if (CurrentDelay > 0)
+            anim.timeScale = 0f;
     }
 
     private void FixedUpdate()

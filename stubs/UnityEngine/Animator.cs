@@ -98,7 +98,9 @@ namespace UnityEngine
 			if (controller && controller.animationClips.Length > 0) Play(controller.animationClips[0].name, 0, 0);
 		}
 
-		void Update() => AnimationClip.Advance(this, clip, ref time, ref fresh, ref version, Time.deltaTime * speed);
+		void Update() => Update(Time.deltaTime);
+
+		public void Update(float deltaTime) => AnimationClip.Advance(this, clip, ref time, ref fresh, ref version, deltaTime * speed);
 
 		// Without a normalized time, playing the current state again leaves it running.
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)

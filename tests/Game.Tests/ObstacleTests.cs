@@ -215,6 +215,22 @@ public class ObstacleTests
 		Assert.Single(balls.Balls);
 		Engine.Run(1.2f);
 		Assert.Equal(2, balls.Balls.Count);
+		var escalator = Object.FindObjectOfType<IntensityEscalatorBallSpeed>();
+		var bonus = escalator.ExtraMinBallSpeedOverTime.Evaluate(escalator.TimeSinceGameStart);
+		Assert.Equal(balls.Balls[1].MinBaseSpeed + bonus, balls.Balls[1].CurrentBaseSpeed, 2);
+	}
+
+	// An AI's clear straight path is taken as it is; a decoration with no delay set animates at once.
+	[Fact]
+	public void ClearPathAndNoDelay()
+	{
+		Game.Boot("Japan2SnakeEyes");
+		Engine.Run(1);
+		Assert.Equal(new Vector2(1, 0), Navigation.GetDir(null, new Vector2(-3, 3), new Vector2(3, 3), new Vector2(0.5f, 0.5f), 0.25f, 0));
+		var skeleton = new GameObject("Decoration").AddComponent<Spine.Unity.SkeletonAnimation>();
+		skeleton.gameObject.AddComponent<SpineAnimationDelay>();
+		Engine.Run(0.5f);
+		Assert.Equal(1, skeleton.timeScale);
 	}
 
 	static AudioInstance[] Playing(string clip) => Object.FindObjectsOfType<AudioInstance>().Where(i => i.CurrentAudioClip?.name == clip).ToArray();
@@ -222,8 +238,8 @@ public class ObstacleTests
 	// G15: a level's music plays from its load, as Unity's Play On Awake does;
 	// sounds play by id from their blank clips (an unknown id plays nothing); a named loop outlasts its clip
 	// until stopped by name; instant and full pauses; a time-scaled sound's pitch follows a time-scale request;
-	// many of one clip share the maximum volume and get pan zones; the music intensifies with a jingle and turns
-	// final at its time remaining, fading across.
+	// many of one clip share the maximum volume and get pan zones (two sounds the two middle ones); the music
+	// intensifies once with a jingle and turns final at its time remaining, fading across.
 	[Fact]
 	public void Audio()
 	{
@@ -260,6 +276,11 @@ public class ObstacleTests
 		Assert.Equal(0.5f, swing.audio.pitch, 3);
 		Object.FindObjectOfType<TimeManager>().TimescaleRequests.Remove(audio);
 
+		audio.Play("Hit");
+		audio.Play("Hit");
+		Engine.Run(0.1f);
+		Assert.All(Playing("Hit"), i => Assert.Equal(0.2f, Mathf.Abs(i.audio.panStereo), 3));
+		Engine.Run(0.5f);
 		for (var i = 0; i < 10; i++) audio.Play("Hit", volume: 1, duration: 5);
 		Engine.Run(0.1f);
 		Assert.Equal(10, Playing("Hit").Length);
@@ -271,6 +292,9 @@ public class ObstacleTests
 		Object.FindObjectOfType<IntensifyMusic>().Intensify();
 		Engine.Run(2.1f);
 		Assert.Equal(new[] { "IntensifyJingle", "IntenseMusic" }, AudioSource.TakeStarted().Where(n => n.StartsWith("Intens")));
+		Object.FindObjectOfType<IntensifyMusic>().Intensify();
+		Engine.Run(0.1f);
+		Assert.DoesNotContain("IntensifyJingle", AudioSource.TakeStarted());
 		Object.FindObjectOfType<MusicAtTimeRemaining>().TimeRemaining = 31;
 		Engine.Run(1.2f);
 		Assert.True(music[1].isPlaying);

@@ -8,6 +8,7 @@ public class SpecialTests
 	static Player P(int id) => Player.AllInCurrentScene.First(p => p.Id == id);
 	static Ball Puck => Manager<BallManager>.Inst.Balls[0];
 	static int CutIns => CutIn.AllInCurrentScene.Count(c => c.gameObject.activeSelf);
+	static int Playing(string sound) => Object.FindObjectsOfType<AudioInstance>().Count(i => i.CurrentAudioClip?.name == sound && i.audio.isPlaying);
 
 	// A match in the level with these characters for players 1 (WASD, Action2 LeftControl) and 2 (IJKL), run to
 	// kickoff; a puck that must not score meanwhile is held still by its own freeze timer.
@@ -50,6 +51,7 @@ public class SpecialTests
 		Assert.Equal(0, p.SpecialEnergy);
 		Assert.Equal(1, CutIns);
 		Assert.Contains("Turbo", AudioSource.TakeStarted());
+		Assert.Equal(1, Playing("Afterburner"));
 		Assert.Equal(14, p.Speed);
 		Assert.Equal(25, racket.PlayerKnockbackOnHit);
 		Assert.Equal(new Vector2(1.86f, 1.78f), hitbox.size);
@@ -61,6 +63,7 @@ public class SpecialTests
 		Assert.Equal(knockback, racket.PlayerKnockbackOnHit);
 		Assert.Equal(new Vector2(1.4f, 1), hitbox.size);
 		Assert.True(p.ChargeRacket.CanSwing);
+		Assert.Equal(0, Playing("Afterburner"));
 	}
 
 	// Thrown with no direction held, the fan centres on up: fires at 22.5, 67.5, 112.5 and 157.5 degrees.
@@ -105,10 +108,23 @@ public class SpecialTests
 		Place(Puck, spawned.transform.position.x + 4, spawned.transform.position.y);
 		Engine.Run(0.1f);
 		Assert.True(Puck.Rigidbody.velocity.x < 0, "the puck at rest moves to the hole");
+		Assert.Equal(1, Playing("BlackHole"));
 
 		Engine.Run(5);
 		Assert.False(spawned.gameObject.activeSelf);
 		Assert.Equal(0, P(1).GetComponent<SMBlackHole>().DurationRemaining);
+		Assert.Equal(0, Playing("BlackHole"));
+	}
+
+	// A Spine character set with no turbo animation keeps its skeleton through the turbo.
+	[Fact]
+	public void ATurboWithNoAnimationKeepsTheSkeleton()
+	{
+		Match("Plain2", true, "Android", "Heero");
+		P(1).GetComponent<AnimationsSpine>().TurboAnimationName = "";
+		var skeleton = P(1).GetComponentInChildren<Spine.Unity.SkeletonAnimation>();
+		Special(thenRun: 3);
+		Assert.Equal(P(1).GetComponent<AnimationsSpine>().SideAnimation, skeleton.skeletonDataAsset);
 	}
 
 	[Fact]
