@@ -340,7 +340,7 @@ namespace DraraNor
                 SetBase(baseCandidate, baseCandidate.baseEndPoint, baseCandidate.stunController, baseCandidate.componentID);
             }
 
-            public Candidate(Controller controller, CandidateType candidateType, Stun.Controller stunController, IPEndPoint baseAddress, IPEndPoint transportEndPoint = null, UInt16 componentID = 0)
+            public Candidate(Controller controller, CandidateType candidateType, Stun.Controller stunController, IPEndPoint baseAddress, IPEndPoint transportEndPoint = null, UInt16 componentID = 1)
             {
                 // With no transport endpoint given, the candidate is reached at the STUN
                 // controller's own local socket.
@@ -350,8 +350,8 @@ namespace DraraNor
                 }
 
                 Init(controller, candidateType, transportEndPoint);
-                // The candidate is its own base. componentID defaults to 0 here, overriding the
-                // field initializer of 1.
+                // The candidate is its own base. componentID defaults to 1, as the field
+                // initializer does.
                 SetBase(this, baseAddress, stunController, componentID);
             }
 

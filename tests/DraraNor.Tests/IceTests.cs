@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -94,6 +95,8 @@ public class IceTests
 		Assert.Equal(clientPair.localCandidate.transportEndPoint, hostPair.remoteCandidate.transportEndPoint);
 		Assert.Equal(hostPair.localCandidate.transportEndPoint, clientPair.remoteCandidate.transportEndPoint);
 		Assert.True(clientPair.session.isControlling && !hostPair.session.isControlling);
+		// Every candidate, made here or read from the other side's offer, is component 1.
+		Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { clientPair.localCandidate, clientPair.remoteCandidate, hostPair.localCandidate, hostPair.remoteCandidate }.Select(c => (int)c.componentID));
 
 		var hostHeard = Receive(host);
 		var clientHeard = Receive(client);

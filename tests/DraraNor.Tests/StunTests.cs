@@ -190,13 +190,14 @@ public class StunTests
 	public void MessagesParseSerializeAndCheckIntegrity()
 	{
 		using var controller = new Controller(new ControllerConfig(TurnServer.EndPoint));
-		// RFC 5769 sample IPv4 response, FINGERPRINT cut off (password "VOkJxbRl1RmTxUk/WvJxBt").
-		var sample = Convert.FromHexString("010100342112a442b7e7a701bc34d686fa87dfae8022000b7465737420766563746f7220002000080001a147e112a643000800142b91f599fd9e90c38c7489f92af9ba53f06be7d7");
+		// RFC 5769 sample IPv4 response (password "VOkJxbRl1RmTxUk/WvJxBt"), FINGERPRINT last.
+		var sample = Convert.FromHexString("0101003c2112a442b7e7a701bc34d686fa87dfae8022000b7465737420766563746f7220002000080001a147e112a643000800142b91f599fd9e90c38c7489f92af9ba53f06be7d780280004c07d4c96");
 		int index = 0;
 		var parsed = controller.ReadMessage(sample, ref index, sample.Length);
 		Assert.Equal(MessageClass.SuccessResponse, parsed.MessageClass);
 		Assert.Equal("192.0.2.1:32853", parsed.GetXORMappedAddress().IPEndPoint.ToString());
 		Assert.True(new ShortTermCredentials("", "VOkJxbRl1RmTxUk/WvJxBt").ValidateMessageIntegrity(parsed, sample));
+		Assert.Equal(Convert.FromHexString("c07d4c96"), parsed.GetAttribute<AttributeRaw>(AttributeType.Fingerprint).value);
 
 		// Our own signed message reads back the same and fails the check once a byte changes.
 		var credentials = new ShortTermCredentials("alice", "secret");

@@ -185,6 +185,35 @@ public class TurnTests
 	}
 
 	[Fact]
+	public void TurnAttributesAreReadWithTheirOwnSizes()
+	{
+		using var controller = new Controller(new ControllerConfig(TurnServer.EndPoint));
+		controller.AddExtension(new TurnExtension());
+		var peer = new IPEndPoint(TurnServer.Address, 40000);
+		Message Read(MessageClass messageClass, MessageMethod method, params Attribute[] attributes) {
+			var bytes = Bytes(new Message(new MessageHeader(new MessageType(messageClass, method), 0, null), attributes.ToList()));
+			int index = 0;
+			return controller.ReadMessage(bytes, ref index, bytes.Length);
+		}
+
+		// A ChannelBind as the relay reads it: channel 0x4000 and two reserved bytes, then the peer.
+		var bind = Read(MessageClass.Request, MessageMethod.ChannelBind, new AttributeChannelNumber(AttributeType.ChannelNumber, 0x4000),
+			new AttributeXORMappedAddress(AttributeType.XORPeerAddress, (ushort)peer.Port, peer.Address));
+		Assert.Equal(0x4000, bind.GetAttribute<AttributeChannelNumber>(AttributeType.ChannelNumber).channelNumber);
+		Assert.Equal(peer, bind.GetAttribute<AttributeXORMappedAddress>(AttributeType.XORPeerAddress).IPEndPoint);
+
+		// An Allocate with EVEN-PORT (one byte) and DONT-FRAGMENT (none); its answer with an eight-byte RESERVATION-TOKEN.
+		var allocate = Read(MessageClass.Request, MessageMethod.Allocate, new AttributeRaw(AttributeType.EvenPort, new byte[] { 0x80 }),
+			new Attribute(AttributeType.DontFragment), new AttributeInt(AttributeType.Lifetime, 600));
+		Assert.Equal(600, allocate.GetAttribute<AttributeInt>(AttributeType.Lifetime).value);
+		var token = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+		var allocated = Read(MessageClass.SuccessResponse, MessageMethod.Allocate, new AttributeRaw(AttributeType.ReservationToken, token),
+			new AttributeXORMappedAddress(AttributeType.XORRelayedAddress, (ushort)peer.Port, peer.Address));
+		Assert.Equal(token, allocated.GetAttribute<AttributeRaw>(AttributeType.ReservationToken).value);
+		Assert.Equal(peer, allocated.GetAttribute<AttributeXORMappedAddress>(AttributeType.XORRelayedAddress).IPEndPoint);
+	}
+
+	[Fact]
 	public void DataIsFramedForThePeerBothWays()
 	{
 		using var silentRelay = new UdpClient(new IPEndPoint(TurnServer.Address, 0));

@@ -551,10 +551,10 @@ namespace DraraNor.Stun
                 case REALM:
                 case NONCE:
                 case SOFTWARE:
-                case FINGERPRINT:
                 case ORIGIN:
                     return new AttributeString(type, buffer, ref bufferIndex);
                 case MESSAGE_INTEGRITY:
+                case FINGERPRINT:
                     return new AttributeRaw(type, buffer, ref bufferIndex);
 
                     // Types from RFC 5389

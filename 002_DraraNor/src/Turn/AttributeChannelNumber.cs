@@ -12,12 +12,13 @@ namespace DraraNor.Turn {
 		}
 
 		/// <summary>
-		/// The length is read but ignored; the reader takes two bytes and skips no reserved bytes
-		/// or padding.
+		/// The length is read but ignored; the reader takes the two value bytes and skips the two
+		/// reserved bytes.
 		/// </summary>
 		public AttributeChannelNumber(AttributeType type, byte[] buffer, ref int offset) : base(type) {
 			UInt16 length = DeserializeLength(buffer, ref offset);
 			channelNumber = NetworkUtil.ToUShort(buffer, ref offset);
+			offset += 2;
 		}
 
 		public override void SerializeValues(BufferView buffer) {

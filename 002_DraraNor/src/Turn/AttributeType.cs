@@ -47,12 +47,13 @@ namespace DraraNor.Turn {
 			DraraNor.Stun.Attribute attribute = null;
 			switch (attributeType.value) {
 				case CHANNEL_NUMBER:
+					attribute = new AttributeChannelNumber(attributeType, buffer, ref bufferIndex);
+					break;
 				case EVEN_PORT:
 				case DONT_FRAGMENT:
 				case RESERVATION_TOKEN:
-					// CHANNEL_NUMBER is parsed as AttributeInt here, not as
-					// AttributeChannelNumber.
-					attribute = new AttributeInt(attributeType, buffer, ref bufferIndex);
+					// One byte, no value and eight bytes: each is kept as its raw value.
+					attribute = new AttributeRaw(attributeType, buffer, ref bufferIndex);
 					break;
 				case LIFETIME:
 					attribute = new AttributeInt(attributeType, buffer, ref bufferIndex);
