@@ -130,6 +130,8 @@ namespace DraraNor {
 				//timeout occurred after transaction completed so ignore
 			} catch (System.Exception e) {
 				Logger.Log(e.Message, Logger.Level.Fatal);
+				// The resend failed, so no timer runs for it: the transaction fails.
+				Complete(default(T), null, null, false);
 			}
 		}
 		public void Cancel() {
@@ -143,15 +145,17 @@ namespace DraraNor {
 		public void Complete(T response, IPEndPoint source, IPEndPoint destination, bool success = true) {
 			try {
 				// Guards against completing twice, for example when a response and the final
-				// timeout race.
-				if (IsComplete)
-					return;
+				// timeout race: the check and the mark are one step under the lock.
+				lock (responseLock) {
+					if (IsComplete)
+						return;
+					_isComplete = true;
+				}
 				
 				stopWatch.Stop();
 				resendTimer.Elapsed -= ResendTimeout;
 				resendTimer.Stop();
 				
-				_isComplete = true;
 				// Disposing the timer makes a later restart throw ObjectDisposedException, which
 				// ResendTimeout catches.
 				resendTimer.Dispose();
@@ -185,7 +189,9 @@ namespace DraraNor {
 			}
 		}
 
-		public void Dispose() {}
+		public void Dispose() {
+			Cancel();
+		}
 	}
 
 
@@ -260,12 +266,12 @@ namespace DraraNor {
 			}
 		}
 
-		/// <summary>
-		/// This enumerates without transactionLock and does not clear the list.
-		/// </summary>
 		public void CancelAllTransactions() {
-			foreach (KeyValuePair<ReadOnlyByteArray, Transaction<T>> pair in transactions) {
-				pair.Value.Cancel();
+			lock (transactionLock) {
+				foreach (KeyValuePair<ReadOnlyByteArray, Transaction<T>> pair in transactions) {
+					pair.Value.Cancel();
+				}
+				transactions.Clear();
 			}
 		}
 	}

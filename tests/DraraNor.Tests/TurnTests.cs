@@ -86,7 +86,7 @@ public class TurnTests
 			var header = new MessageHeader(new MessageType(MessageClass.ErrorResponse, request.MessageMethod), 0, request.TransactionID);
 			first.Send(new Message(header, new List<Attribute> {
 				new AttributeErrorCode(DraraNor.Stun.AttributeType.ErrorCode, 300, "Try Alternate"),
-				new AttributeMappedAddress(DraraNor.Stun.AttributeType.AlternateServer, 0, TurnServer.Address) }), null, null, source);
+				new AttributeMappedAddress(DraraNor.Stun.AttributeType.AlternateServer, (ushort)TurnServer.EndPoint.Port, TurnServer.Address) }), null, null, source);
 			return true;
 		};
 		first.AddExtension(probe);

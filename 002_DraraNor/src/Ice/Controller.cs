@@ -182,6 +182,7 @@ namespace DraraNor.Ice
 		    catch (Exception ex)
 		    {
                 Logger.Log(ex.ToString());
+                if (onFatalError != null) onFatalError("Failed to publish the relayed address: " + ex.Message);
 		    }
 		}
 		
@@ -208,6 +209,7 @@ namespace DraraNor.Ice
             catch (Exception ex)
             {
                 Logger.Log(ex.Message + "\n" + ex.StackTrace);
+                if (onFatalError != null) onFatalError("Failed to send the offer: " + ex.Message);
             }
         }
 
@@ -329,6 +331,7 @@ namespace DraraNor.Ice
 					else
 					{
 						Logger.Log("Fatal socket error: " + ex.SocketErrorCode + "\n" + ex.StackTrace, Logger.Level.Fatal);
+						socket.Close();
 						return;
 					}
 				}
@@ -336,6 +339,7 @@ namespace DraraNor.Ice
 			if(!success)
 			{
 				Logger.Log("Failed to bind socket", Logger.Level.Fatal);
+				socket.Close();
 				return;
 			}
 			
@@ -588,10 +592,14 @@ namespace DraraNor.Ice
 		void OnDoneGatheringLocalCandidates()
 		{
 
-			// Runs without taking localCandidatesLock, on whichever thread finished gathering.
-			EliminateRedundantCandidates();
+			// Runs on whichever thread finished gathering, under localCandidatesLock, as the
+			// allocation and bind callbacks that change the list take it too.
+			lock(localCandidatesLock)
+			{
+				EliminateRedundantCandidates();
 
-			SelectDefaultCandidate();
+				SelectDefaultCandidate();
+			}
 			
 			lock(localCandidatesLock)
 			{

@@ -137,16 +137,17 @@ namespace DraraNor.Stun
                 socket.BeginSendTo(workerBuffer.Array, workerBuffer.Offset, unsafePayload.Count, System.Net.Sockets.SocketFlags.None, endPoint, EndSendTo, argument);
             } catch (Exception e) {
                 Logger.Log("Fatal socket error: " + e.Message + "\n" + e.StackTrace, Logger.Level.Fatal);
+                bufferPool.FreeBuffer(ref workerBuffer);
             }
         }
         private void EndSendTo(System.IAsyncResult result) {
+            SocketAndBuffer arguments = (SocketAndBuffer) result.AsyncState;
             try {
-                SocketAndBuffer arguments = (SocketAndBuffer) result.AsyncState;
                 arguments.socket.EndSendTo(result);
-                arguments.bufferPool.FreeBuffer(ref arguments.buffer); // Return buffer to pool.
             } catch (System.Net.Sockets.SocketException e) {
                 Logger.Log("Exception while sending data: " + e.Message + "\n" + e.StackTrace, Logger.Level.Error);
             }
+            arguments.bufferPool.FreeBuffer(ref arguments.buffer); // Return buffer to pool.
         }
         private class SocketAndBuffer {
             public System.Net.Sockets.Socket socket;

@@ -227,6 +227,7 @@ namespace DraraNor.Stun {
         success = false;
       } catch (Exception e) {
         Logger.Log("Some unknown exception: " + e.Message + "\n" + e.StackTrace, Logger.Level.Error);
+        success = false;
       }
 
       if (!success) {
@@ -677,7 +678,7 @@ namespace DraraNor.Stun {
 
     public void SendBindErrorResponse(IPEndPoint target, ReadOnlyByteArray transactionID) {
       this.SendErrorResponse(MessageMethod.Bind,
-                             (ushort)400, "Unauthorized",
+                             (ushort)401, "Unauthorized",
                              target, transactionID);
     }
 
@@ -750,11 +751,11 @@ namespace DraraNor.Stun {
     public bool HandleErrorAlternateServer(Transaction<Message> transaction, Message response, IPEndPoint source) {
       var attr = response.GetAttribute<AttributeMappedAddress>(AttributeType.AlternateServer);
       IPAddress alternateIP = attr.IPAddress;
-      IPEndPoint alternateEndPoint = new IPEndPoint(alternateIP, this.config.stunServerEndPoint.Port);
+      IPEndPoint alternateEndPoint = new IPEndPoint(alternateIP, attr.port);
 
-      var credentials = (LongTermCredentials)credentialsForEndPoint[source];
-
-      this.AddRemoteCredentials(credentials, alternateEndPoint);
+      Credentials credentials;
+      if (credentialsForEndPoint.TryGetValue(source, out credentials))
+        this.AddRemoteCredentials(credentials, alternateEndPoint);
       this.config.stunServerEndPoint = alternateEndPoint;
 
       var attributes = transaction.request.attributes;
@@ -786,8 +787,9 @@ namespace DraraNor.Stun {
       List<Attribute> attributes = request.attributes.ToList();
 
 
-      var oldCredentials = credentialsForEndPoint[transaction.RequestDestination];
-      if (oldCredentials.GetType() != typeof(LongTermCredentials) && !oldCredentials.GetType().IsSubclassOf(typeof (LongTermCredentials))) {
+      Credentials oldCredentials;
+      credentialsForEndPoint.TryGetValue(transaction.RequestDestination, out oldCredentials);
+      if (oldCredentials == null || oldCredentials.GetType() != typeof(LongTermCredentials) && !oldCredentials.GetType().IsSubclassOf(typeof (LongTermCredentials))) {
         Logger.Log("Server expects long term credentials that we don't have");
         return true;
       }
