@@ -92,7 +92,9 @@ public static class Boot
 		foreach (var pack in characters) pack.PlayerPrefab = Arena.PlayerPrefab(pack);
 
 		Child<OptionsManager>(root);
-		Child<SaveManager>(root);
+		// The scene's general records as Unity deserializes them: the fields only, not the SaveKey property.
+		var save = Child<SaveManager>(root);
+		save.GeneralScores = save.GeneralScores.Select(r => new HighscoreRecord { Name = r.Name }).ToArray();
 		Child<HighscoreManager>(root).HighscoreRankings = new[] { "Offense", "Defense", "Precision" }
 			.Select(name => new HighscoreManager.HighscoreRanking { Name = name, Ranks = new float[] { 5, 10, 20 } }).ToArray();
 		Child<TrophyManager>(root);

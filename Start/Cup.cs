@@ -8,9 +8,8 @@ public static class Cup
 {
 	public static void Build(GameObject screen, Animator menu, Animator[] panels)
 	{
-		// The cup manager's inspector values: a cup that exists, each cup's blank art and its victory music.
+		// The cup manager's inspector values: each cup's blank art and its victory music.
 		var cups = Object.FindObjectOfType<CupManager>();
-		if (cups.CurrentCupData == null) cups.CurrentCup = cups.CupDatas[0].Name;
 		foreach (var cup in cups.CupDatas)
 		{
 			cup.LevelThumbnails = cup.Levels.Select(Art).ToArray();

@@ -259,6 +259,8 @@ public static class MainMenu
 			var cursor = Child<Cursor>(screen, "Cursor" + id);
 			cursor.PlayerId = id;
 			cursor.CurrentTarget = targets[0];
+			// Placed on its first target, as in the scene.
+			cursor.transform.position = targets[0].transform.position;
 			Sprite(Obj("Border", cursor.gameObject));
 			Text(Obj("Text", cursor.gameObject), "P" + id);
 			return cursor;

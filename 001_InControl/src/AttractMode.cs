@@ -83,8 +83,9 @@ public class AttractMode : MonoBehaviour
 
 		levelChangeSeconds += Time.deltaTime;
 		if (levelChangeSeconds >= LevelChangeInterval) {
-			// Random.value can return 1, which would give an index equal to Levels.Length.
-			currentLevelIndex = Mathf.FloorToInt(Random.value * Levels.Length);
+			// Random.value can return 1, which would give an index equal to Levels.Length, so the
+			// index is kept to the last level.
+			currentLevelIndex = Mathf.Min(Mathf.FloorToInt(Random.value * Levels.Length), Levels.Length - 1);
 			Manager<LevelManager>.Inst.Load(Levels[currentLevelIndex]);
 			levelChangeSeconds = 0;
 		}

@@ -19,6 +19,7 @@ public class CharacterOption : MonoBehaviour
     SpriteRenderer[] backgrounds;
     TextMesh nameText;
     PlaySoundOnCursorInput soundOnCursor;
+    string unlockedSound;
 
     public bool Locked => locked || SoftLocked;
     public bool SoftLocked = false;
@@ -39,6 +40,7 @@ public class CharacterOption : MonoBehaviour
         backgrounds = new SpriteRenderer[] { backgroundTL, backgroundTR, backgroundBL, backgroundBR };
         nameText = GetComponentInChildren<TextMesh>();
         soundOnCursor = GetComponentInChildren<PlaySoundOnCursorInput>();
+        unlockedSound = soundOnCursor.OnAction1Sound;
     }
 
     void Start()
@@ -86,8 +88,8 @@ public class CharacterOption : MonoBehaviour
             locked = true;
         }
         overlay.sprite = SoftLocked ? LockedOverlay : null;
-        // Swaps in the locked sound only while soft-locked; otherwise the current sound is kept.
-        soundOnCursor.OnAction1Sound = SoftLocked ? LockedSound : soundOnCursor.OnAction1Sound;
+        // Swaps in the locked sound only while soft-locked; otherwise the original sound is used.
+        soundOnCursor.OnAction1Sound = SoftLocked ? LockedSound : unlockedSound;
 
         // Reset to white every frame so that cleared selections stop showing a colour.
         foreach (var bg in backgrounds)

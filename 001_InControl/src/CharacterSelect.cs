@@ -74,8 +74,9 @@ public class CharacterSelect : MonoBehaviour
         for (int i = 0; i < PlayerCursors.Length; ++i)
         {
             // Saved before joined players are restored below, so these stay the scene's starting
-            // targets that UnjoinPlayer returns to.
+            // targets and positions that UnjoinPlayer returns to.
             originalCursorTargets[i] = PlayerCursors[i].CurrentTarget;
+            originalCursorPositions[i] = PlayerCursors[i].transform.position;
         }
 
         CharacterOption[] characterOptions = GetComponentsInChildren<CharacterOption>();

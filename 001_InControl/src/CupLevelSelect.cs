@@ -59,8 +59,9 @@ public class CupLevelSelect : MonoBehaviour {
 
 	private void Start() {
 		// Starts on the option whose prefix matches the cup already stored in CupManager, so
-		// returning to this menu keeps the last cup.
-		CupCursor.CurrentTarget = CupLevelOptions.Find(opt => opt.CupPrefix == Manager<CupManager>.Inst.CurrentCup).GetComponent<CursorTarget>();
+		// returning to this menu keeps the last cup; CupManager's default matches none and starts
+		// on the first.
+		CupCursor.CurrentTarget = (CupLevelOptions.Find(opt => opt.CupPrefix == Manager<CupManager>.Inst.CurrentCup) ?? CupLevelOptions[0]).GetComponent<CursorTarget>();
 		currentLevelOption = CupCursor.CurrentTarget.GetComponent<CupLevelOption>();
 		// No transition on the first layout, so options snap into place instead of animating from
 		// their default state.

@@ -190,9 +190,18 @@ public class FriendsList : MonoBehaviour
         {
             Debug.LogError("JOINING: " + ip);
             BELTETRANetworkManager.Inst.networkAddress = ip.Split(':')[0];
-            // Expects "host:port"; ushort.Parse throws on a non-numeric or out-of-range port.
-            // Input without a colon skips straight to closing the panel.
-            BELTETRANetworkManager.Inst.networkPort = ushort.Parse(ip.Split(':')[1]);
+            // Expects "host:port"; a non-numeric or out-of-range port shows an error, and the host
+            // keeps running. Input without a colon skips straight to closing the panel.
+            if (!ushort.TryParse(ip.Split(':')[1], out ushort port))
+            {
+                ErrorMessage = "INVALID PORT";
+                ErrorText.text = "ERROR: " + ErrorMessage;
+                OnError.Invoke();
+                yield return new WaitForSeconds(OnConnectedWaitTime);
+                OffJoinByID.Invoke();
+                yield break;
+            }
+            BELTETRANetworkManager.Inst.networkPort = port;
 
             Debug.LogError("  ADDR: " + BELTETRANetworkManager.Inst.networkAddress);
             Debug.LogError("  PORT: " + BELTETRANetworkManager.Inst.networkPort);

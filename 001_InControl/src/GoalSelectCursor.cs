@@ -157,8 +157,8 @@ public class GoalSelectCursor : MonoBehaviour
 
 
         // Z offsets layer the parts: text nearest, then portrait, then the rest. Selecting mode
-        // pulls the whole cursor forward by 0.5; SelectingZ is not used here.
-        float selectingZOffset = Mode == GoalSelectCursorMode.SelectingAICharacter ? -0.5f : 0f;
+        // pulls the whole cursor forward by SelectingZ.
+        float selectingZOffset = Mode == GoalSelectCursorMode.SelectingAICharacter ? SelectingZ : 0f;
         text.transform.localPosition = text.transform.localPosition.withZ(selectingZOffset - 0.01f);
         portrait.transform.localPosition = portrait.transform.localPosition.withZ(selectingZOffset - 0.005f);
         border.transform.localPosition = border.transform.localPosition.withZ(selectingZOffset);

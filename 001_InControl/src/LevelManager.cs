@@ -131,6 +131,7 @@ public class LevelManager : Manager<LevelManager>
 
     public void Load(int scene)
     {
-        Load(SceneManager.GetSceneByBuildIndex(scene).name);
+        // Any scene in the build settings, loaded or not.
+        Load(System.IO.Path.GetFileNameWithoutExtension(SceneUtility.GetScenePathByBuildIndex(scene)));
     }
 }

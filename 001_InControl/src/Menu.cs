@@ -122,8 +122,8 @@ public class Menu : MonoBehaviour
 
 	void Update()
 	{
-		// The && binds tighter than ||, so Regulation shows this screen even in cup mode.
-		MultiplayerScreen.SetActive(!OptionsManager.Inst.Options.CupMode && OptionsManager.Inst.Options.GameMode == GameMode.Elimination || OptionsManager.Inst.Options.GameMode == GameMode.Regulation);
+		// Either multiplayer rule shows this screen, unless in cup mode.
+		MultiplayerScreen.SetActive(!OptionsManager.Inst.Options.CupMode && (OptionsManager.Inst.Options.GameMode == GameMode.Elimination || OptionsManager.Inst.Options.GameMode == GameMode.Regulation));
 		TrainingModeScreen.SetActive(!OptionsManager.Inst.Options.CupMode && OptionsManager.Inst.Options.GameMode == GameMode.Training);
 		CupModeScreen.SetActive(OptionsManager.Inst.Options.CupMode);
 	}

@@ -165,7 +165,9 @@ public class NetworkInfo : NetworkBehaviour
     [ClientRpc]
     public void RpcLoadLevel(string sceneName)
     {
-        DoLoadLevel(sceneName);
+        // The host has loaded already.
+        if (!isServer)
+            DoLoadLevel(sceneName);
     }
 
     private void DoLoadLevel(string sceneName)

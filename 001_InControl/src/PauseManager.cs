@@ -165,7 +165,9 @@ public class PauseManager : NetworkBehaviour {
 
     [ClientRpc]
     public void RpcSetPaused(int controllerId) {
-        DoSetPaused(controllerId);
+        // The host has paused already.
+        if (!isServer)
+            DoSetPaused(controllerId);
     }
 
     AudioSource[] sceneAudios;
@@ -205,7 +207,9 @@ public class PauseManager : NetworkBehaviour {
 
     [ClientRpc]
     public void RpcSetUnpaused() {
-        DoSetUnpaused();
+        // The host has unpaused already.
+        if (!isServer)
+            DoSetUnpaused();
     }
 
     void DoSetUnpaused() {

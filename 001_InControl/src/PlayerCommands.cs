@@ -35,7 +35,8 @@ public class PlayerCommands : NetworkBehaviour
         NetworkIdentity netBall = ballObj.GetComponent<NetworkIdentity>();
         NetworkConnectionToClient conn = netPlayer.GetComponent<NetworkPlayer>().NetworkInfo.connectionToClient;
 
-        if (netBall.clientAuthorityOwner != conn)
+        // Authority goes only to the calling client's own connection.
+        if (netBall.clientAuthorityOwner != conn && conn == connectionToClient)
         {
             netBall.RemoveClientAuthority(netBall.clientAuthorityOwner);
             netBall.AssignClientAuthority(conn);
@@ -48,9 +49,10 @@ public class PlayerCommands : NetworkBehaviour
         NetworkIdentity netId = netObj.GetComponent<NetworkIdentity>();
         NetworkConnectionToClient conn = netPlayer.GetComponent<NetworkPlayer>().NetworkInfo.connectionToClient;
 
-        if (netId.clientAuthorityOwner != conn)
+        // Authority goes only to the calling client's own connection.
+        if (netId.clientAuthorityOwner != conn && conn == connectionToClient)
         {
-            Debug.LogError("Assigning authority for '" + netId.netId + "' from " + netId.clientAuthorityOwner.connectionId + " to " + conn.connectionId);
+            Debug.LogError("Assigning authority for '" + netId.netId + "' from " + netId.clientAuthorityOwner?.connectionId + " to " + conn.connectionId);
             netId.RemoveClientAuthority(netId.clientAuthorityOwner);
             netId.AssignClientAuthority(conn);
         }

@@ -6,7 +6,7 @@ public class HighscoreRecord {
     public int Score;
     /// <summary>
     /// This is a property, so Unity serialization does not store it. It must be set in code, as
-    /// GeneralScores does.
+    /// SaveManager.Start and CharacterManager do.
     /// </summary>
     public string SaveKey { get; set; }
 }
@@ -40,6 +40,9 @@ public class SaveManager : Manager<SaveManager> {
 
     // Use this for initialization
     void Start() {
+        // Keys are "Overall - <record>"; the scene's records come without them.
+        foreach (var record in GeneralScores)
+            record.SaveKey = "Overall - " + record.Name;
         Load();
     }
 

@@ -57,8 +57,8 @@ public class SceneLauncher : MonoBehaviour
                 int verticalLineIndex = SelectionIndex / MaxVerticalLines;
                 int horizontalLineIndex = SelectionIndex % MaxVerticalLines;
 
-                // An exact multiple still adds a column: 20 scenes with 10 lines give 3.
-                int verticals = Scenes.Length / MaxVerticalLines + 1;
+                // Only filled columns count: 20 scenes with 10 lines give 2, 21 give 3.
+                int verticals = (Scenes.Length + MaxVerticalLines - 1) / MaxVerticalLines;
 
                 int destinationLine = verticals > 1 ? (((verticalLineIndex + dir) + verticals) % verticals) : 0;
 

@@ -81,7 +81,9 @@ public class ScoreManager : NetworkBehaviour {
 
     [ClientRpc]
     public void RpcStartGame() {
-        DoStartGame();
+        // The host has applied the start already.
+        if (!isServer)
+            DoStartGame();
     }
 
     void DoStartGame() {

@@ -157,8 +157,9 @@ public class SoulStrikeSpirit : NetworkBehaviour {
 	private void Update() {
 		if (!Target) {
 			// Resolved lazily because the ball may spawn after this object; the handlers below are
-			// attached only on this first lookup.
+			// attached only on the first lookup that finds it.
 			Target = Ball.AllInCurrentScene.Find(TargetNetId, (ball, id) => ball.netId == id);
+			if (!Target) return;
 			Target.SoulStrikeSpirit = this;
 			smoothSyncToUse = Target.GetComponent<Smooth.SmoothSyncMirror>();
 			Target.OnBallCollide += (ball, collision) => DisableSoulStrike();

@@ -37,8 +37,7 @@ namespace UnityEngine.SceneManagement
 		public static int sceneCount => 1;
 		public static Scene GetActiveScene() => active;
 		public static Scene GetSceneAt(int index) => active;
-		public static Scene GetSceneByBuildIndex(int index)
-			=> index >= 0 && index < buildOrder.Count ? new Scene { name = buildOrder[index], buildIndex = index } : new Scene { buildIndex = -1 };
+		internal static string PathAt(int index) => index >= 0 && index < buildOrder.Count ? "Assets/Scenes/" + buildOrder[index] + ".unity" : "";
 
 		// Like Unity, the load happens at the start of the next frame.
 		public static void LoadScene(string sceneName) => pending = sceneName;
@@ -77,5 +76,11 @@ namespace UnityEngine.SceneManagement
 			pending = null;
 			sceneLoaded = null;
 		}
+	}
+
+	// The build settings' scene paths, by build index ("" past the last).
+	public static class SceneUtility
+	{
+		public static string GetScenePathByBuildIndex(int buildIndex) => SceneManager.PathAt(buildIndex);
 	}
 }

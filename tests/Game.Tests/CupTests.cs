@@ -48,6 +48,7 @@ public class CupTests
 	public void CupGoesOnAfterAWinAndRestartsAfterALoss()
 	{
 		OpenCupScreen();
+		// First opened with CupManager's default cup, which names none: the carousel starts on the first.
 		Assert.Equal("2", GameObject.Find(Cup + "Shrine").GetComponent<Animator>().currentStateName);
 		Assert.Equal("Japan2SnakeEyes, Japan3Elbow, Japan4BumperCore", Text(Cup + "Levels"));
 		Assert.False(Shown(Cup + "Difficulty/Options"));
@@ -100,5 +101,9 @@ public class CupTests
 
 		OpenCupScreen(keepSaves: true);
 		Assert.True(Shown(Cup + "Shrine/Medal3"));
+		// The cup screen alone shows, whichever rule the options hold.
+		Manager<OptionsManager>.Inst.Options.GameMode = GameMode.Regulation;
+		Engine.Frame();
+		Assert.False(Shown("Menu/Levels/Multiplayer"));
 	}
 }

@@ -17,14 +17,17 @@ public class ExtrasTests
 		Engine.Run(2);
 	}
 
-	// G10: Command pauses (time stopped, the pausing player shown), Action2 resumes; Quit goes to the levels screen.
+	// G10: Command pauses (time stopped, the pausing player shown, the pause sound once), Action2 resumes; Quit goes to the
+	// levels screen.
 	[Fact]
 	public void PauseResumesAndQuitsToTheLevels()
 	{
 		Level("Japan2SnakeEyes");
+		AudioSource.TakeStarted();
 		Game.Press(KeyCode.LeftShift);
 		Assert.Equal(1, pause.PausingControllerId);
 		Assert.Equal(0, Time.timeScale);
+		Assert.Equal(1, AudioSource.TakeStarted().Count(s => s == "Pause"));
 		Assert.Equal("P1", Text("Main Camera/UI/PauseScreen/PlayerText"));
 		Game.Press(KeyCode.LeftControl);
 		Assert.False(pause.Paused);
@@ -36,6 +39,15 @@ public class ExtrasTests
 		Game.Press(KeyCode.Space, 2);
 		Assert.Equal("MainMenu", scene);
 		Assert.Equal("OnLevels", Object.FindObjectOfType<Menu>().GetComponent<Animator>().currentStateName);
+
+		// Back goes to the characters, where player 1 came back joined; Back twice more unjoins it, and its cursor goes
+		// back to where it started, on its first target.
+		var cursor = GameObject.Find("Menu").transform.Find("Characters/Cursor1").GetComponent<Cursor>();
+		Game.Press(KeyCode.LeftControl, 1.5f);
+		Game.Press(KeyCode.LeftControl, 1);
+		Game.Press(KeyCode.LeftControl, 1);
+		Assert.Equal(PlayerStatus.Unjoined, Manager<PlayerManager>.Inst[1].Status);
+		Assert.Equal(cursor.CurrentTarget.transform.position, cursor.transform.position);
 	}
 
 	// G10: player 1's cursor goes up to the options bar, Left wraps to the pucks; the next match plays those options.

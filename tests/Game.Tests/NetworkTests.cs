@@ -57,6 +57,12 @@ public class NetworkTests
 		Engine.Run(1);
 		Assert.Equal(ids, NetworkIdentity.spawned.Keys.OrderBy(id => id));
 
+		// Player 1's commands give it a ball that no connection owns.
+		var identity = balls[0].GetComponent<NetworkIdentity>();
+		identity.RemoveClientAuthority(identity.clientAuthorityOwner);
+		Player.AllInCurrentScene.First(p => p.Id == 1).PlayerCommands.CmdAssignAuthority(balls[0].gameObject, net.GetNetworkPlayer(1).NetworkIdentity);
+		Assert.True(identity.hasAuthority);
+
 		net.StopHost();
 		Assert.Empty(NetworkIdentity.spawned);
 		Assert.All(balls, ball => Assert.False(ball == null || ball.gameObject.activeSelf));
@@ -109,6 +115,23 @@ public class NetworkTests
 		{
 			other.Kill();
 		}
+	}
+
+	// G13: a port that is not a number from 0 to 65535 shows the error and closes the popup; the host keeps running.
+	[Fact]
+	public void JoinWithABadPortShowsTheError()
+	{
+		Game.Boot();
+		Game.Press(KeyCode.Space, 1.2f);
+		Game.Press(KeyCode.Space, 1);
+		foreach (var i in Enumerable.Range(0, 3)) Game.Press(KeyCode.S);
+		Game.Press(KeyCode.Space);
+		var list = UnityEngine.Object.FindObjectOfType<FriendsList>();
+		Join(70000);
+		Assert.Equal("ERROR: INVALID PORT", list.ErrorText.text);
+		Assert.True(list.ErrorText.isActiveAndEnabled && NetworkServer.active);
+		Engine.Run(list.OnConnectedWaitTime);
+		Assert.False(list.isActiveAndEnabled);
 	}
 
 	// From the main menu's friends entry: open the popup, choose the join row and type the address.

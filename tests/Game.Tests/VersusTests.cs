@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using InControl;
 using UnityEngine;
@@ -164,6 +165,19 @@ public class VersusTests
 		Game.Press(KeyCode.Space, 1.5f);
 		Assert.Equal(Boot.FirstScene, Scene);
 		Assert.Equal("OnCharacters", MenuState);
+		Assert.Contains("Overall - MultiplayerMatches\t2", File.ReadAllLines(PlayerPrefs.FilePath).Select(l => l.Substring(2)));
+	}
+
+	// G4: kickoff starts the game once on the host, which is server and client at once.
+	[Fact]
+	public void KickoffStartsTheGameOnce()
+	{
+		Game.Boot("Japan2SnakeEyes");
+		Engine.Run(0.5f);
+		var starts = 0;
+		ScoreManager.Inst.OnStartGame += () => starts++;
+		Engine.Run(2);
+		Assert.Equal(1, starts);
 	}
 
 	// G5: an AI player (difficulty 9: randomness 0.2) moves, defends, goes for the puck, swings and hits it.
