@@ -74,11 +74,14 @@ public class PlayerCommands : NetworkBehaviour
     public void CmdFireSoulStrikeEffect(GameObject spiritObj)
     {
         RpcFireSoulStrikeEffect(spiritObj);
+        spiritObj.GetComponent<SoulStrikeSpirit>().DoFireSoulStrikeEffect(player);
     }
 
     [ClientRpc]
     public void RpcFireSoulStrikeEffect(GameObject spiritObj)
     {
-        spiritObj.GetComponent<SoulStrikeSpirit>().DoFireSoulStrikeEffect(player);
+        // The server, the host included, has fired it already.
+        if (!isServer)
+            spiritObj.GetComponent<SoulStrikeSpirit>().DoFireSoulStrikeEffect(player);
     }
 }

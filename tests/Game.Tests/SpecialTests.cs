@@ -178,7 +178,9 @@ public class SpecialTests
 
 		Puck.NetworkFreezeTimer = 0;
 		Place(Puck, P(1).transform.position.x, P(1).transform.position.y + 0.8f);
+		AudioSource.TakeStarted();
 		Game.Press(KeyCode.Space, 0.5f);
+		Assert.Equal(1, AudioSource.TakeStarted().Count(s => s == "SoulStrikeHit"));
 		var spirit = Puck.SoulStrikeSpirit;
 		Assert.True(spirit.SoulStrikeActive);
 		Assert.False(strike.SoulStrikeOnHit);
