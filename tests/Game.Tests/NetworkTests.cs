@@ -78,12 +78,7 @@ public class NetworkTests
 		using var other = OtherStart(port, output);
 		try
 		{
-			Game.Boot();
-			Game.Press(KeyCode.Space, 1.2f);
-			Game.Press(KeyCode.Space, 1);
-			foreach (var i in Enumerable.Range(0, 3)) Game.Press(KeyCode.S);
-			Game.Press(KeyCode.Space);
-			var list = UnityEngine.Object.FindObjectOfType<FriendsList>();
+			var list = OpenFriends();
 			Assert.Equal("Your IP: " + NetworkServer.listenEndPoint, Text("Menu/FriendsPopup/IPText"));
 			Assert.Equal(new[] { "Join Friend By IP Address" }, list.GetComponentsInChildren<FriendItem>().Select(item => item.transform.Find("CustomMessage").GetComponent<TextMesh>().text));
 
@@ -121,17 +116,23 @@ public class NetworkTests
 	[Fact]
 	public void JoinWithABadPortShowsTheError()
 	{
-		Game.Boot();
-		Game.Press(KeyCode.Space, 1.2f);
-		Game.Press(KeyCode.Space, 1);
-		foreach (var i in Enumerable.Range(0, 3)) Game.Press(KeyCode.S);
-		Game.Press(KeyCode.Space);
-		var list = UnityEngine.Object.FindObjectOfType<FriendsList>();
+		var list = OpenFriends();
 		Join(70000);
 		Assert.Equal("ERROR: INVALID PORT", list.ErrorText.text);
 		Assert.True(list.ErrorText.isActiveAndEnabled && NetworkServer.active);
 		Engine.Run(list.OnConnectedWaitTime);
 		Assert.False(list.isActiveAndEnabled);
+	}
+
+	// Boots to the main menu, joins a device and opens the friends popup.
+	static FriendsList OpenFriends()
+	{
+		Game.Boot();
+		Game.Press(KeyCode.Space, 1.2f);
+		Game.Press(KeyCode.Space, 1);
+		foreach (var i in Enumerable.Range(0, 3)) Game.Press(KeyCode.S);
+		Game.Press(KeyCode.Space);
+		return UnityEngine.Object.FindObjectOfType<FriendsList>();
 	}
 
 	// From the main menu's friends entry: open the popup, choose the join row and type the address.
