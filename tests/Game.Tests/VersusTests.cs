@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using InControl;
 using UnityEngine;
@@ -165,7 +164,7 @@ public class VersusTests
 		Game.Press(KeyCode.Space, 1.5f);
 		Assert.Equal(Boot.FirstScene, Scene);
 		Assert.Equal("OnCharacters", MenuState);
-		Assert.Contains("Overall - MultiplayerMatches\t2", File.ReadAllLines(PlayerPrefs.FilePath).Select(l => l.Substring(2)));
+		Assert.Equal(2, PlayerPrefs.GetInt("Overall - MultiplayerMatches"));
 	}
 
 	// G4: kickoff starts the game once on the host, which is server and client at once.
