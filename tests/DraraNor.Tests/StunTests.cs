@@ -145,11 +145,12 @@ public class StunTests
 		controller.SendBindRequest(t => failed.TrySetException(new Exception("answered")), t => failed.TrySetResult(t));
 
 		Assert.Null((await Await(failed)).Response);
-		// One send and three resends, each wait twice the one before; the last ends in onFail.
+		// One send and three resends, each wait twice the one before; the last ends in onFail. Timers run on Linux's
+		// coarse clock (4 ms ticks) and both readings are whole milliseconds, so a wait may read up to 5 ms short.
 		var times = probe.sendTimes.Skip(1).Prepend(start).Append(probe.Elapsed).ToList();
 		Assert.Equal(4, probe.sendTimes.Count);
 		for (int i = 0; i < 4; i++)
-			Assert.True(times[i + 1] - times[i] >= 36 << i, string.Join(",", times));
+			Assert.True(times[i + 1] - times[i] >= (40 << i) - 5, string.Join(",", times));
 	}
 
 	[Fact]
