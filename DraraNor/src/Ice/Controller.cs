@@ -52,7 +52,7 @@ namespace DraraNor.Ice
 		public IPAddress[] hostAddresses;
 
 		Random random = new Random();
-		IPPrecedenceTable prefixPrecendenceTable = new IPPrecedenceTable();
+		IPPrecedenceTable prefixPrecedenceTable = new IPPrecedenceTable();
 		/// <summary>
 		/// Relayed candidates get type preference 0, so they always rank below host, peer reflexive
 		/// and server reflexive candidates in CalculatePriority.
@@ -850,7 +850,7 @@ namespace DraraNor.Ice
 
 		public ushort GetLocalPreference(IPAddress address)
 		{
-			return prefixPrecendenceTable.GetPrecedence(address);
+			return prefixPrecedenceTable.GetPrecedence(address);
 		}
 		
 		public void Dispose()

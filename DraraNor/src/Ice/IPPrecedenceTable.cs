@@ -16,7 +16,7 @@ namespace DraraNor.Ice
             { IPPrefix.IPv6_IPv4_MAPPED, 35 },
             { IPPrefix.IPv6_6_TO_4, 30 },
             { IPPrefix.IPv6_IPv4_COMPAT, 20 },
-            { IPPrefix.IPv6_TOREDO, 5 },
+            { IPPrefix.IPv6_TEREDO, 5 },
             { IPPrefix.IPv6_UNIQUE_LOCAL, 3 },
             { IPPrefix.IPv6_SITE_LOCAL, 1 },
             { IPPrefix.IPv6_SITE_LOCAL_OLD, 1 }

@@ -11,11 +11,11 @@ namespace DraraNor.Ice
 		public static readonly IPPrefix IPv6_IPv4_MAPPED = new IPPrefix("::ffff:0:0", 96);
 		public static readonly IPPrefix IPv6_6_TO_4 = new IPPrefix("2002::", 16);
 		public static readonly IPPrefix IPv6_IPv4_COMPAT = new IPPrefix("::", 96);
-		public static readonly IPPrefix IPv6_TOREDO = new IPPrefix("2001::", 32);
+		public static readonly IPPrefix IPv6_TEREDO = new IPPrefix("2001::", 32);
 		public static readonly IPPrefix IPv6_UNIQUE_LOCAL = new IPPrefix("fc00::", 7);
 		public static readonly IPPrefix IPv6_SITE_LOCAL = new IPPrefix("fec0::", 10);
 		public static readonly IPPrefix IPv6_SITE_LOCAL_OLD = new IPPrefix("3ffe::", 16);
-		static readonly IPPrefix[] all = { IPv6_LINK_LOCAL, IPv6_ANY, IPv6_IPv4_MAPPED, IPv6_6_TO_4, IPv6_IPv4_COMPAT, IPv6_TOREDO, IPv6_UNIQUE_LOCAL, IPv6_SITE_LOCAL, IPv6_SITE_LOCAL_OLD };
+		static readonly IPPrefix[] all = { IPv6_LINK_LOCAL, IPv6_ANY, IPv6_IPv4_MAPPED, IPv6_6_TO_4, IPv6_IPv4_COMPAT, IPv6_TEREDO, IPv6_UNIQUE_LOCAL, IPv6_SITE_LOCAL, IPv6_SITE_LOCAL_OLD };
 
 		public readonly byte[] asBytes;
 		readonly int length;
