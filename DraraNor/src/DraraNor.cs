@@ -340,7 +340,7 @@ namespace DraraNor
                 SetBase(baseCandidate, baseCandidate.baseEndPoint, baseCandidate.stunController, baseCandidate.componentID);
             }
 
-            public Candidate(Controller controller, CandidateType candidateType, Stun.Controller stunController, IPEndPoint baseAddress, IPEndPoint transportEndPoint = null, UInt16 componentID = 1)
+            public Candidate(Controller controller, CandidateType candidateType, Stun.Controller stunController, IPEndPoint baseEndPoint, IPEndPoint transportEndPoint = null, UInt16 componentID = 1)
             {
                 // With no transport endpoint given, the candidate is reached at the STUN
                 // controller's own local socket.
@@ -352,7 +352,7 @@ namespace DraraNor
                 Init(controller, candidateType, transportEndPoint);
                 // The candidate is its own base. componentID defaults to 1, as the field
                 // initializer does.
-                SetBase(this, baseAddress, stunController, componentID);
+                SetBase(this, baseEndPoint, stunController, componentID);
             }
 
             private void Init(Controller controller, CandidateType candidateType, IPEndPoint transportEndPoint)
@@ -362,16 +362,16 @@ namespace DraraNor
                 this.transportEndPoint = transportEndPoint;
             }
 
-            private void SetBase(Candidate baseCandidate, IPEndPoint baseAddress, Stun.Controller stunController, UInt16 componentID)
+            private void SetBase(Candidate baseCandidate, IPEndPoint baseEndPoint, Stun.Controller stunController, UInt16 componentID)
             {
                 this.baseCandidate = baseCandidate;
-                this.baseEndPoint = baseAddress;
+                this.baseEndPoint = baseEndPoint;
                 this.componentID = componentID;
                 this.stunController = stunController;
 
                 // Preference and priority depend on controller and candidateType, so Init must run
                 // before SetBase.
-                localPreference = controller.GetLocalPreference(baseAddress.Address);
+                localPreference = controller.GetLocalPreference(baseEndPoint.Address);
                 priority = controller.CalculatePriority(candidateType, localPreference, componentID);
 
                 // Foundation needs baseEndPoint, candidateType and stunController, all set just

@@ -719,13 +719,13 @@ namespace DraraNor.Ice
 					// remote default.
 					foreach(string attributeString in sdpMedia.attributes["candidate"])
 					{
-						var myCandidate = new Candidate(this, attributeString);
-						if(sdpMessage.defaultMediaAddress.Equals(myCandidate.TransportAddress)
-						&& sdpMedia.defaultPort == myCandidate.TransportPort)
+						var remoteCandidate = new Candidate(this, attributeString);
+						if(sdpMessage.defaultMediaAddress.Equals(remoteCandidate.TransportAddress)
+						&& sdpMedia.defaultPort == remoteCandidate.TransportPort)
 						{
-							myCandidate.isDefault = true;
+							remoteCandidate.isDefault = true;
 						}
-						session.remoteCandidates.Add(myCandidate);
+						session.remoteCandidates.Add(remoteCandidate);
 					}
 				}
 				

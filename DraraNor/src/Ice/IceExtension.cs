@@ -29,9 +29,9 @@ namespace DraraNor.Ice
 				if(session == null)
 					return true;
 				
-				bool answer = session.OnReceivedIncomingConnectivityCheck(stunController, request, source, receivedAt);
+				bool answered = session.OnReceivedIncomingConnectivityCheck(stunController, request, source, receivedAt);
 				// only respond once, otherwise we get into an infinite loop of binding requests..
-				if(!answer)
+				if(!answered)
 				{
 					stunController.SendBindSuccessResponse(source, request.TransactionID);
 				}
