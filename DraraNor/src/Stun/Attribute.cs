@@ -156,9 +156,9 @@ namespace DraraNor.Stun
         }
 
         public byte[] AsArray() {
-            byte[] a = new byte[unsafePayload.Count];
-            Array.Copy(unsafePayload.Array, unsafePayload.Offset, a, 0, unsafePayload.Count);
-            return a;
+            byte[] copy = new byte[unsafePayload.Count];
+            Array.Copy(unsafePayload.Array, unsafePayload.Offset, copy, 0, unsafePayload.Count);
+            return copy;
         }
 
         public override ushort GetValueSize() {

@@ -118,10 +118,10 @@ namespace DraraNor.Stun {
 
     static Controller() {
       COOKIE_N = COOKIE;
-      var COOKIE_n = BitConverter.GetBytes(COOKIE);
+      var cookieBytes = BitConverter.GetBytes(COOKIE);
       if (BitConverter.IsLittleEndian) {
-        Array.Reverse(COOKIE_n);
-        COOKIE_N = BitConverter.ToUInt32(COOKIE_n, 0);
+        Array.Reverse(cookieBytes);
+        COOKIE_N = BitConverter.ToUInt32(cookieBytes, 0);
       }
     }
 
@@ -576,13 +576,13 @@ namespace DraraNor.Stun {
 
     void _Send(Message message, IPEndPoint overrideTarget = null) {
       if (Logger.logLevel == Logger.Level.Developer) {
-        var v = "Sending " + message.MessageMethod + " " + message.MessageClass;
-        v += " [" + message.TransactionID.ToArray().ToByteString() + "]";
+        var msg = "Sending " + message.MessageMethod + " " + message.MessageClass;
+        msg += " [" + message.TransactionID.ToArray().ToByteString() + "]";
         if (this.localEndPoint != null) {
-          v += " from " + this.localEndPoint.ToString();
+          msg += " from " + this.localEndPoint.ToString();
         }
-        v += " to " + (overrideTarget == null ? this.config.stunServerEndPoint : overrideTarget);
-        Logger.Log(v, Logger.Level.Developer);
+        msg += " to " + (overrideTarget == null ? this.config.stunServerEndPoint : overrideTarget);
+        Logger.Log(msg, Logger.Level.Developer);
       }
 
 

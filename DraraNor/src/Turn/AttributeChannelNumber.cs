@@ -25,8 +25,8 @@ namespace DraraNor.Turn {
 			byte[] number = NetworkUtil.GetBytes(channelNumber);
 			// The wire value is the 16-bit channel number followed by two zero reserved bytes,
 			// four bytes in total, matching GetValueSize.
-			byte[] reserved = new byte[]{number[0], number[1], 0x00, 0x00};
-			buffer.Add(new ArraySegment<byte>(reserved));
+			byte[] bytes = new byte[]{number[0], number[1], 0x00, 0x00};
+			buffer.Add(new ArraySegment<byte>(bytes));
 		}
 
 		public override UInt16 GetValueSize() {
