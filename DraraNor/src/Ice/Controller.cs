@@ -458,10 +458,9 @@ namespace DraraNor.Ice
 						        Thread.Sleep(20);
 							}
 						
-							WaitHandle[] waits = allocationEvents;
 						    // WaitHandle.WaitAll accepts at most 64 handles, so more than 64 host
 						    // candidates would make it throw.
-						    WaitHandle.WaitAll(waits);
+						    WaitHandle.WaitAll(allocationEvents);
 							foreach(var e in allocationEvents)
 							{
 								e.Close();

@@ -12,7 +12,7 @@ namespace DraraNor.Ice
 
         override public bool ValidateMessageCredentials(Message m)
         {
-            String receivedUsername = m.GetUsername().value.Split((char)':')[0];
+            String receivedUsername = m.GetUsername().value.Split(':')[0];
             if (receivedUsername == username.value) return true;
             else return false;
         }

@@ -203,7 +203,7 @@ namespace DraraNor.Stun {
       message.Serialize(bufferView);
 
       var sendBuffer = bufferPool.GetFreeBuffer();
-      int length = (int)bufferView.CopyToArray(sendBuffer.Array, sendBuffer.Offset, sendBuffer.Count);
+      int length = bufferView.CopyToArray(sendBuffer.Array, sendBuffer.Offset, sendBuffer.Count);
 
       bool success = true;
       try {
@@ -322,7 +322,7 @@ namespace DraraNor.Stun {
         if (!handled) {
           // Finally we assume multiplexed data
           if (config.multiplexedDataHandler != null) {
-            var data = new AttributeData((AttributeType)DraraNor.Turn.AttributeType.Data, new ArraySegment<byte>(buffer, index, count));
+            var data = new AttributeData(DraraNor.Turn.AttributeType.Data, new ArraySegment<byte>(buffer, index, count));
             config.multiplexedDataHandler(data, source);
           } else {
             Logger.Log("no multiplexed handler " + receivedAt.ToString(), Logger.Level.Warn);
@@ -392,8 +392,7 @@ namespace DraraNor.Stun {
         attributes.Add(attr);
       }
 
-      var message = new Message(header, attributes);
-      return message;
+      return new Message(header, attributes);
     }
 
     public void RevokeBinding(IPEndPoint transportEndPoint) {
@@ -462,8 +461,7 @@ namespace DraraNor.Stun {
         Message.AddCredentials(c, header, attributes);
       }
 
-      var message = new Message(header, attributes);
-      return message;
+      return new Message(header, attributes);
     }
 
     public void OnBindComplete(Transaction<Message> transaction, Action<Transaction<Message>> callback = null, Action<Transaction<Message>> errorCallback = null) {
@@ -695,8 +693,7 @@ namespace DraraNor.Stun {
       List<Attribute> attributes = new List<Attribute>();
       attributes.Add(new AttributeErrorCode(AttributeType.ErrorCode, errorCode, errorMessage));
 
-      var message = new Message(header, attributes);
-      return message;
+      return new Message(header, attributes);
     }
 
     public void SendErrorResponse(MessageMethod method, ushort errorCode,
