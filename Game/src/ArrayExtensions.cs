@@ -108,9 +108,6 @@ public static class ArrayExtensions
 	}
 
 	/// <summary>
-	/// Adds the item unless the list already holds it.
-	/// </summary>
-	/// <summary>
 	/// Removes every entry equal to the item.
 	/// </summary>
 	public static void RemoveAll<T>(this List<T> list, T item)
@@ -126,6 +123,9 @@ public static class ArrayExtensions
 		list.RemoveAll(item => !item || !item.gameObject.activeInHierarchy);
 	}
 
+	/// <summary>
+	/// Adds the item unless the list already holds it.
+	/// </summary>
 	public static void AddOnce<T>(this List<T> list, T item)
 	{
 		if (!list.Contains(item)) list.Add(item);
