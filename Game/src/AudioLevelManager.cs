@@ -123,7 +123,7 @@ public class AudioLevelManager : Manager<AudioLevelManager>
         }
 
         // assign each panning instance to a panning zone
-        int i1 = 0;
+        int panZoneIndex = 0;
         foreach (var instance in panningInstances)
         {
             // Only instances still at pan 0 get a zone, and they keep it until released. Zones are
@@ -132,8 +132,8 @@ public class AudioLevelManager : Manager<AudioLevelManager>
             // reassigned.
             if (instance.audio.panStereo == 0)
             {
-                instance.audio.panStereo = currentPanZones[i1];
-                i1 = (i1 + 1) % currentPanZones.Count;
+                instance.audio.panStereo = currentPanZones[panZoneIndex];
+                panZoneIndex = (panZoneIndex + 1) % currentPanZones.Count;
             }
         }
     }
