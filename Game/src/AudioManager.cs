@@ -159,7 +159,7 @@ public class AudioManager : Manager<AudioManager>
             // Variance is centred on the base value, e.g. Volume 0.8 with VolumeVariance 0.2 gives
             // 0.7 to 0.9 before MasterVolume. An explicit volume, pitch or delay skips the
             // variance entirely.
-            var instance = new AudioInstanceData
+            return new AudioInstanceData
             {
                 MappingId = audioId,
                 Name = instanceNameForStopping,
@@ -177,8 +177,6 @@ public class AudioManager : Manager<AudioManager>
                 IsDynamicPanning = description.DynamicallyPanInstances,
                 IsTimeScaled = isTimeScaled
             };
-
-            return instance;
         }
         else
         {

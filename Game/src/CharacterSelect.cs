@@ -311,9 +311,7 @@ public class CharacterSelect : MonoBehaviour
 
     public bool CanStart()
     {
-        int selectedCharacters = 0;
-
-        selectedCharacters = Manager<PlayerManager>.Inst.PlayersJoined;
+        int selectedCharacters = Manager<PlayerManager>.Inst.PlayersJoined;
 
         bool stillSelecting = true;
         foreach (PlayerPack pack in Manager<PlayerManager>.Inst.PlayerPacks)
