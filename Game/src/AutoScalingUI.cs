@@ -15,9 +15,9 @@ public class AutoScalingUI : MonoBehaviour
     {
         // Half the reference height in world units, e.g. 1080 / 2 / 100 = 5.4, so orthographic
         // size 5.4 gives scale 1 and 10.8 gives 2.
-        var pixels = ScreenHeight / 2 / PixelsToUnits;
+        var halfHeightInUnits = ScreenHeight / 2 / PixelsToUnits;
 
-        var scale = CameraTarget.orthographicSize / pixels;
+        var scale = CameraTarget.orthographicSize / halfHeightInUnits;
         transform.localScale = new Vector3(
             scale, scale, 1
         );

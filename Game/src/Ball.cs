@@ -218,12 +218,12 @@ public class Ball : NetworkBehaviour
 			if (InfluencingTarget != Vector2.zero)
 			{
 				float distance = Rigidbody.velocity.magnitude * Time.deltaTime;
-				float maxRadianDelta = InfluenceRotPerDistance * InfluenceRotMultiplier * distance;
+				float maxDegreesDelta = InfluenceRotPerDistance * InfluenceRotMultiplier * distance;
 
 				float startAngle = Mathf.Atan2(Rigidbody.velocity.y, Rigidbody.velocity.x) * Mathf.Rad2Deg;
 				float targetAngle = Mathf.Atan2(InfluencingTarget.y, InfluencingTarget.x) * Mathf.Rad2Deg;
 
-				float newAngle = Mathf.MoveTowardsAngle(startAngle, targetAngle, maxRadianDelta);
+				float newAngle = Mathf.MoveTowardsAngle(startAngle, targetAngle, maxDegreesDelta);
 				SetDirectionRadians(newAngle * Mathf.Deg2Rad);
 			}
 		}

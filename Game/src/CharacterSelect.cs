@@ -313,14 +313,14 @@ public class CharacterSelect : MonoBehaviour
     {
         int selectedCharacters = Manager<PlayerManager>.Inst.PlayersJoined;
 
-        bool stillSelecting = true;
+        bool noneSelecting = true;
         foreach (PlayerPack pack in Manager<PlayerManager>.Inst.PlayerPacks)
         {
             // The flag ends true only when no pack is Selecting. With no packs it stays true.
-            stillSelecting &= pack.Status != PlayerStatus.Selecting;
+            noneSelecting &= pack.Status != PlayerStatus.Selecting;
         }
 
-        return selectedCharacters >= MinPlayersToStart && stillSelecting;
+        return selectedCharacters >= MinPlayersToStart && noneSelecting;
     }
 
     public void ReportSelectedCharactersChanged()

@@ -70,11 +70,11 @@ public class CutIn : MonoBehaviour
     public void FireCutIn(int playerId)
     {
         var playerColor = Manager<PlayerManager>.Inst[playerId].Color;
-        var playerPack = Manager<CharacterManager>.Inst[Manager<PlayerManager>.Inst[playerId].Character];
+        var characterPack = Manager<CharacterManager>.Inst[Manager<PlayerManager>.Inst[playerId].Character];
         background.color = playerColor.withAlpha(background.color.a);
-        portrait.sprite = playerPack.ResultsPortrait;
+        portrait.sprite = characterPack.ResultsPortrait;
         // Indexed by GoalId - 1, so each character needs one offset per goal, four in all.
-        portrait.transform.localPosition = playerPack.CutInOffsets[GoalId - 1].to3(portrait.transform.localPosition.z);
+        portrait.transform.localPosition = characterPack.CutInOffsets[GoalId - 1].to3(portrait.transform.localPosition.z);
         edgeParticles.setColor(playerColor.withAlpha(edgeParticles.main.startColor.color.a));
         gameObject.SetActive(true);
         time = 0;

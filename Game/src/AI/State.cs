@@ -97,14 +97,14 @@ namespace AI
 					// Candidate intercepts are ten points spaced one ball radius apart along the
 					// puck's heading from its current position; the one the player reaches soonest
 					// is chosen, ignoring the puck's own travel time.
-					var ballTrajectory = redBallTowardsGoal.Rigidbody.position;
+					var ballPosition = redBallTowardsGoal.Rigidbody.position;
 					var ballDirection = redBallTowardsGoal.Rigidbody.velocity.normalized;
 					var playerPos = data.Players.Find(p).transform.position.to2();
 					float playerSpeed = data.Players.Find(p).Speed;
 					float minTime = float.PositiveInfinity;
 					for (int i = 0; i < 10; i++)
 					{
-						var possibleIntercept = ballTrajectory + ballDirection * BALL_RADIUS * i;
+						var possibleIntercept = ballPosition + ballDirection * BALL_RADIUS * i;
 						var distanceToPlayer = (possibleIntercept - playerPos).magnitude;
 						float timeToReach = distanceToPlayer / playerSpeed;
 						if (timeToReach < minTime)
