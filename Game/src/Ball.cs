@@ -294,19 +294,17 @@ public class Ball : NetworkBehaviour
 		{
 			if (!BallsSwappedSpeedWith.Contains(otherBall) && !otherBall.BallsSwappedSpeedWith.Contains(this))
 			{
-				var newFloat = 0f;
-				
-				newFloat = otherBall.CurrentBaseSpeed;
+				var otherSpeed = otherBall.CurrentBaseSpeed;
 				otherBall.NetworkCurrentBaseSpeed = CurrentBaseSpeed;
-				NetworkCurrentBaseSpeed = newFloat;
+				NetworkCurrentBaseSpeed = otherSpeed;
 				
-				newFloat = otherBall.ExtraSpeed;
+				otherSpeed = otherBall.ExtraSpeed;
 				otherBall.NetworkExtraSpeed = ExtraSpeed;
-				NetworkExtraSpeed = newFloat;
+				NetworkExtraSpeed = otherSpeed;
 				
-				newFloat = otherBall.ExtraSpeed2;
+				otherSpeed = otherBall.ExtraSpeed2;
 				otherBall.NetworkExtraSpeed2 = ExtraSpeed2;
-				NetworkExtraSpeed2 = newFloat;
+				NetworkExtraSpeed2 = otherSpeed;
 				
 				BallsSwappedSpeedWith.Add(otherBall);
 				otherBall.BallsSwappedSpeedWith.Add(this);
