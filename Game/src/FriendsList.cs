@@ -113,14 +113,14 @@ public class FriendsList : MonoBehaviour
         // the hold timer below.
         if (InputManager.ActiveDevice.Direction.Vector.magnitude > 0 && InputManager.ActiveDevice.Direction.Vector == latestDirection)
         {
-            // a and b are the phase within the repeat interval before and after this frame; b
-            // wrapping below a means an interval boundary was crossed, so one repeat fires per
-            // interval. Example: delay 0.25, interval 0.1, hold 0.34 to 0.36 gives 0.09 then 0.01,
-            // so a step fires.
-            float a = (holdTime - RepeatDelay) % RepeatInterval;
+            // phaseBefore and phaseAfter are the phase within the repeat interval before and after
+            // this frame; phaseAfter wrapping below phaseBefore means an interval boundary was
+            // crossed, so one repeat fires per interval. Example: delay 0.25, interval 0.1, hold
+            // 0.34 to 0.36 gives 0.09 then 0.01, so a step fires.
+            float phaseBefore = (holdTime - RepeatDelay) % RepeatInterval;
             holdTime += Time.deltaTime;
-            float b = (holdTime - RepeatDelay) % RepeatInterval;
-            if (holdTime > RepeatDelay && a > b)
+            float phaseAfter = (holdTime - RepeatDelay) % RepeatInterval;
+            if (holdTime > RepeatDelay && phaseBefore > phaseAfter)
             {
                 MoveCursor(InputManager.ActiveDevice.Direction.Vector);
             }
