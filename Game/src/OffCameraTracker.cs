@@ -54,8 +54,8 @@ public class OffCameraTracker : MonoBehaviour {
             // Edge lines in world units for an orthographic camera, pulled in by the border. With
             // size 5 at 16:9 and border 0.5, left/right are -8.39/8.39 and top/bottom are
             // 4.5/-4.5.
-            float howFar = -TargetCamera.orthographicSize * cameraRatio + TrackingIconBorder;
-            float howFar2 = TargetCamera.orthographicSize * cameraRatio - TrackingIconBorder;
+            float howFarForLeft = -TargetCamera.orthographicSize * cameraRatio + TrackingIconBorder;
+            float howFarForRight = TargetCamera.orthographicSize * cameraRatio - TrackingIconBorder;
             float howFarForTop = TargetCamera.orthographicSize - TrackingIconBorder;
             float howFarForBottom = -TargetCamera.orthographicSize + TrackingIconBorder;
 
@@ -76,10 +76,10 @@ public class OffCameraTracker : MonoBehaviour {
                         distance = howFarForBottom / direction.y;
                         break;
                     case LEFT:
-                        distance = howFar / direction.x;
+                        distance = howFarForLeft / direction.x;
                         break;
                     case RIGHT:
-                        distance = howFar2 / direction.x;
+                        distance = howFarForRight / direction.x;
                         break;
                 }
                 if(distance >= 0 && distance < minDistance) {
