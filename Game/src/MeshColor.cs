@@ -10,16 +10,16 @@ public class MeshColor : MonoBehaviour
     /// </summary>
     public Color RGBColor { set { Color.r = value.r; Color.g = value.g; Color.b = value.b; } }
 
-    MeshRenderer r;
+    MeshRenderer meshRenderer;
 
     void Awake()
     {
-        r = GetComponent<MeshRenderer>();
+        meshRenderer = GetComponent<MeshRenderer>();
     }
 
     void Update()
     {
         // Sets the shared material every frame, so every renderer using it changes too.
-        r.sharedMaterial.SetColor("_Color", Color);
+        meshRenderer.sharedMaterial.SetColor("_Color", Color);
     }
 }
