@@ -252,9 +252,9 @@ public class LevelSelect : MonoBehaviour
                                 aiAdded.RemoveAt(lastAdded);
                                 // aiAdded stores 1-based player ids, so subtract 1 to index
                                 // cursors and panels.
-                                var cursor2 = GoalSelectCursors[toRemove - 1];
+                                var removedCursor = GoalSelectCursors[toRemove - 1];
                                 Manager<PlayerManager>.Inst[toRemove].Status = PlayerStatus.Unjoined;
-                                cursor2.Mode = GoalSelectCursorMode.LockedIn;
+                                removedCursor.Mode = GoalSelectCursorMode.LockedIn;
                                 PlayerPanels[toRemove - 1].Play("Hide");
                                 Manager<AudioManager>.Inst.Play("MenuBack");
                             }
