@@ -659,14 +659,12 @@ public class LevelSelect : MonoBehaviour
         for (int i = 0; i < AddAIButtonSprites.Length; i++)
         {
             // Button i is for goal i + 1, matching the 1-based goals used elsewhere.
-            var add = AvailableAISlotOnGoal(i + 1);
-            var aiAvailable = add != null;
+            var aiAvailable = AvailableAISlotOnGoal(i + 1) != null;
             AddAIButtonSprites[i].color = aiAvailable ? Color.white : Color.white.withAlpha(0.5f);
         }
         for (int i = 0; i < AddAIButtonPulsers.Length; i++)
         {
-            var add = AvailableAISlotOnGoal(i + 1);
-            var aiAvailable = add != null;
+            var aiAvailable = AvailableAISlotOnGoal(i + 1) != null;
             AddAIButtonPulsers[i].enabled = aiAvailable;
         }
 

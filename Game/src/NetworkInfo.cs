@@ -55,8 +55,7 @@ public class NetworkInfo : NetworkBehaviour
                 if (repeatedSpawns.Values[i] > 0)
                 {
                     NetworkServer.Spawn(repeatedSpawns.Keys[i]);
-                    var values = repeatedSpawns.Values;
-                    values[i]--;
+                    repeatedSpawns.Values[i]--;
                     if (repeatedSpawns.Values[i] <= 0)
                     {
                         // Removing an entry shifts the later ones down, and stepping i back keeps
@@ -74,8 +73,7 @@ public class NetworkInfo : NetworkBehaviour
                 if (repeatedSpawnsWithAuthority.Values2[i] > 0)
                 {
                     NetworkServer.SpawnWithClientAuthority(repeatedSpawnsWithAuthority.Keys[i],BELTETRANetworkManager.Inst.GetNetworkPlayer(repeatedSpawnsWithAuthority.Values1[i]).NetworkInfo.gameObject);
-                    var values = repeatedSpawnsWithAuthority.Values2;
-                    values[i]--;
+                    repeatedSpawnsWithAuthority.Values2[i]--;
                     if (repeatedSpawnsWithAuthority.Values2[i] <= 0)
                     {
                         repeatedSpawnsWithAuthority.RemoveAt(i);
