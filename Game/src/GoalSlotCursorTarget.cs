@@ -80,7 +80,7 @@ public class GoalSlotCursorTarget : MonoBehaviour {
 			for(int i = 0; i < cursorTarget.CurrentCursors.Count; i++) {
 				// The first two cursors get this goal's two slots, (Goal−1)*2 and (Goal−1)*2+1;
 				// any further cursor gets GoalSlot.None.
-				Manager<PlayerManager>.Inst[cursorTarget.CurrentCursors[i].PlayerId].GoalSlot = i < 2 ? (GoalSlot)((Goal - 1) * 2 + i) : GoalSlot.None;
+				Manager<PlayerManager>.Inst[cursorTarget.CurrentCursors[i].PlayerId].GoalSlot = i < EnumExtensions.SLOTS_PER_GOAL ? (GoalSlot)((Goal - 1) * EnumExtensions.SLOTS_PER_GOAL + i) : GoalSlot.None;
 			}
 		}
 

@@ -59,7 +59,7 @@ public class LevelSelect : MonoBehaviour
         // slot (i-1)*2, so players 1..4 get slots 0, 2, 4, 6.
         for (int i = 1; i <= Manager<PlayerManager>.Inst.PlayerPacks.Length; i++)
         {
-            Manager<PlayerManager>.Inst[i].GoalSlot = (GoalSlot)((i - 1) * 2);
+            Manager<PlayerManager>.Inst[i].GoalSlot = (GoalSlot)((i - 1) * EnumExtensions.SLOTS_PER_GOAL);
         }
 
         // Only players who actually joined stay in the match; AI or any other status is reset so
@@ -280,7 +280,7 @@ public class LevelSelect : MonoBehaviour
                                 // coming back starts from the default slots.
                                 for (int i = 1; i <= Manager<PlayerManager>.Inst.PlayerPacks.Length; i++)
                                 {
-                                    Manager<PlayerManager>.Inst[i].GoalSlot = (GoalSlot)((i - 1) * 2);
+                                    Manager<PlayerManager>.Inst[i].GoalSlot = (GoalSlot)((i - 1) * EnumExtensions.SLOTS_PER_GOAL);
                                 }
 
                                 for (int i = 1; i <= Manager<PlayerManager>.Inst.PlayerPacks.Length; i++)
@@ -508,7 +508,7 @@ public class LevelSelect : MonoBehaviour
             {
                 // Division comes before the shift: slots 2k and 2k+1 share goal bit k, so slots 0
                 // and 2 give 0b11 and two goals.
-                goalBitField |= 1 << (int)playerPack.GoalSlot / 2;
+                goalBitField |= 1 << (int)playerPack.GoalSlot / EnumExtensions.SLOTS_PER_GOAL;
             }
         }
         var goalCount = goalBitField.countTrueBits();
