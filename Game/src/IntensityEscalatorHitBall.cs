@@ -18,7 +18,7 @@ public class IntensityEscalatorHitBall : MonoBehaviour {
         Ball ball = ballObj.GetComponent<Ball>();
         // Writes the default in first so the compound add below works on a ball seen for the first
         // time.
-        extraBaseSpeeds[ball] = (extraBaseSpeeds.GetOrDefault(ball));
+        extraBaseSpeeds[ball] = extraBaseSpeeds.GetOrDefault(ball);
         if (extraBaseSpeeds[ball] < MaxExtraBaseSpeed) {
             extraBaseSpeeds[ball] += ExtraBaseSpeedPerHit;
             // Only the first MaxExtraBaseSpeed worth of hits add speed; each hit that still counts

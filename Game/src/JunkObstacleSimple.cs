@@ -47,13 +47,13 @@ public class JunkObstacleSimple : NetworkBehaviour
     {
         if (OnTime <= 0f)
         {
-            OffTime = (OffTime + Time.deltaTime);
+            OffTime = OffTime + Time.deltaTime;
             if (OffTime >= OffDuration)
             {
                 // Carries the overshoot into the next off period instead of resetting to zero, so
                 // the cycle length does not drift with frame time.
-                OffTime = (OffTime - OffDuration);
-                OnTime = (OnTime + OnDuration);
+                OffTime = OffTime - OffDuration;
+                OnTime = OnTime + OnDuration;
 
                 // Emission reaches clients only when this runs on the server, because
                 // SpawnSpecialOrb sends an RPC only from there.
@@ -74,7 +74,7 @@ public class JunkObstacleSimple : NetworkBehaviour
             if (zManaged) zManaged.YOffset = OnZOffset;
             sprite.sprite = OnSprite;
 
-            OnTime = (OnTime - Time.deltaTime);
+            OnTime = OnTime - Time.deltaTime;
             if (OnTime <= 0f)
             {
                 Manager<AudioManager>.Inst.Play(OffSound);

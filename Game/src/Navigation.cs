@@ -66,7 +66,7 @@ public class Navigation
                 // steps, each sample is 15 degrees apart.
                 for (int x = 1; x < CASTS_TIER1; x++)
                 {
-                    Vector2 testDir = diff.Rotate((x * 360f / CASTS_TIER1));
+                    Vector2 testDir = diff.Rotate(x * 360f / CASTS_TIER1);
                     numHits = Physics2D.BoxCast(currentPos, castSize, 0, testDir, ALL_COLLIDERS_CONTACTFILTER, HITS, 100f);
 
                     for (int i = 0; i < numHits; i++)
@@ -101,7 +101,7 @@ public class Navigation
                             // improvement is credited to the outer testDir.
                             for (int j = 1; j < CASTS_TIER2; j++)
                             {
-                                Vector2 testDirFromHit = fromHitToTarget.Rotate((j * 360f / CASTS_TIER2));
+                                Vector2 testDirFromHit = fromHitToTarget.Rotate(j * 360f / CASTS_TIER2);
                                 numHits = Physics2D.Raycast(hitPos, testDirFromHit, ALL_COLLIDERS_CONTACTFILTER, HITS, 100f);
                                 if (numHits > 0)
                                 {
