@@ -84,12 +84,6 @@ public class Player : NetworkBehaviour
         }
     }
     private PlayerChargeRacketComponent chargeRacket;
-    /// <summary>
-    /// A network id counter that must match between peers: DoActivateTurbo only runs when the
-    /// incoming id equals this counter and then increments it, so the local call and the echoed RPC
-    /// for the same activation run the effect once. Example: counter 3, local call runs with 3 and
-    /// moves to 4; the RPC carrying 3 is then ignored.
-    /// </summary>
     private Shaker shaker;
 
     // Player arrow
@@ -164,6 +158,12 @@ public class Player : NetworkBehaviour
     public event Action OnFrozen = () => { };
 
     // Turbo network sync ID
+    /// <summary>
+    /// A network id counter that must match between peers: DoActivateTurbo only runs when the
+    /// incoming id equals this counter and then increments it, so the local call and the echoed RPC
+    /// for the same activation run the effect once. Example: counter 3, local call runs with 3 and
+    /// moves to 4; the RPC carrying 3 is then ignored.
+    /// </summary>
     int idActivateTurbo = 0;
 
     private void Awake()
