@@ -614,13 +614,13 @@ public class Player : NetworkBehaviour
     {
         // Worked out before clamping, so the sound plays only when this addition crosses the
         // requirement, not when energy was already enough.
-        bool showParticles = SpecialEnergy < EnergyRequiredForSpecial && SpecialEnergy + energyToAdd >= EnergyRequiredForSpecial;
+        bool justCharged = SpecialEnergy < EnergyRequiredForSpecial && SpecialEnergy + energyToAdd >= EnergyRequiredForSpecial;
 
         // Kept between 0 and EnergyCapacity; a negative amount drains the meter down to zero.
         SpecialEnergy = Mathf.Clamp(SpecialEnergy + energyToAdd, 0, EnergyCapacity);
 
         // Play a sound if we have built meter to charge for special
-        if (showParticles)
+        if (justCharged)
         {
             Manager<AudioManager>.Inst.Play(SpecialEnergyChargedSound);
         }
@@ -767,7 +767,7 @@ public class Player : NetworkBehaviour
         rigidbody.velocity = Vector2.zero;
 
         // Move the character the rest of the way over a few frames
-        Vector2 currentPos = (Vector2)rigidbody.position;
+        Vector2 currentPos = rigidbody.position;
         Vector2 difference = startPosition - currentPos;
         AnimateCharacter(difference);
         // Snaps to the start over nine physics steps; i runs from 1, so the last step lands

@@ -230,10 +230,10 @@ public class PlayerChargeRacketComponent : MonoBehaviour
             }
             else if (t < 1)
             {
-                float chargeCurrenShakeAmount = MinChargeShakeAmount + Mathf.Lerp(0, MaxChargeShakeAmount - MinChargeShakeAmount, t);
+                float chargeCurrentShakeAmount = MinChargeShakeAmount + Mathf.Lerp(0, MaxChargeShakeAmount - MinChargeShakeAmount, t);
 
                 shaker.Shaking = true;
-                shaker.Strength = chargeCurrenShakeAmount;
+                shaker.Strength = chargeCurrentShakeAmount;
 
                 Racket.BaseSpeedOnHit = MediumBaseSpeed;
                 Racket.AddedSpeedOnHit = MediumAddedSpeed;
