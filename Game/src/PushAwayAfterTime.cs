@@ -53,9 +53,9 @@ public class PushAwayAfterTime : MonoBehaviour
             timesInside.Values[j] += Time.deltaTime;
             if (timesInside.Values[j] >= TimeToPush)
             {
-                Ball key = timesInside.Keys[j];
+                Ball ball = timesInside.Keys[j];
                 // A lerp factor of 1 returns the target angle, so LerpAmount is not used here.
-                key.SetDirectionRadians(Mathf.LerpAngle(key.Rigidbody.velocity.angle() * 57.29578f, base.transform.rotation.eulerAngles.z + 90f, 1f) * Mathf.Deg2Rad);
+                ball.SetDirectionRadians(Mathf.LerpAngle(ball.Rigidbody.velocity.angle() * Mathf.Rad2Deg, base.transform.rotation.eulerAngles.z + 90f, 1f) * Mathf.Deg2Rad);
                 timesInside.Values[j] = 0f;
             }
         }

@@ -10,7 +10,7 @@ public class PushBallOnTrigger : MonoBehaviour
     public void OnTriggerStay2D(Collider2D collision)
     {
         Ball ball = collision.GetComponent<Ball>();
-        if ((bool)ball)
+        if (ball)
         {
             Vector2 v = ball.transform.position.to2() - base.transform.position.to2();
 

@@ -127,8 +127,7 @@ public class Racket : MonoBehaviour
             float angle = (transform.rotation.eulerAngles.z + 90f) * Mathf.Deg2Rad;
             Vector3 dir = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f);
 
-            float force = PlayerKnockbackOnHit;
-            player.SetForceWithMass(dir.normalized * force);
+            player.SetForceWithMass(dir.normalized * PlayerKnockbackOnHit);
         }
     }
 

@@ -18,12 +18,11 @@ public class ResetChildPegsAfterGoal : MonoBehaviour
         {
             scoreManager.ResetGoal += delegate
             {
-                PegLoader[] array = relatedPegs;
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < relatedPegs.Length; i++)
                 {
-                    PegLoader pegLoader = array[i];
+                    PegLoader pegLoader = relatedPegs[i];
                     // Only pegs below their initial health are reloaded when a goal is reset.
-                    if ((bool)pegLoader.peg && pegLoader.peg.CurrentHealth < pegLoader.peg.InitialHealth)
+                    if (pegLoader.peg && pegLoader.peg.CurrentHealth < pegLoader.peg.InitialHealth)
                     {
                         pegLoader.PegReload();
                     }

@@ -124,8 +124,7 @@ public class SMBlackHole : NetworkBehaviour
     {
         if (isServer && DurationRemaining > 0f)
         {
-            float temp = DurationRemaining - Time.deltaTime;
-            DurationRemaining = temp;
+            DurationRemaining -= Time.deltaTime;
             if (DurationRemaining <= 0f)
             {
                 DurationRemaining = 0f;
