@@ -46,15 +46,15 @@ public class PlayerCommands : NetworkBehaviour
     [Command]
     public void CmdAssignAuthority(GameObject netObj, NetworkIdentity netPlayer)
     {
-        NetworkIdentity netId = netObj.GetComponent<NetworkIdentity>();
+        NetworkIdentity identity = netObj.GetComponent<NetworkIdentity>();
         NetworkConnectionToClient conn = netPlayer.GetComponent<NetworkPlayer>().NetworkInfo.connectionToClient;
 
         // Authority goes only to the calling client's own connection.
-        if (netId.clientAuthorityOwner != conn && conn == connectionToClient)
+        if (identity.clientAuthorityOwner != conn && conn == connectionToClient)
         {
-            Debug.LogError("Assigning authority for '" + netId.netId + "' from " + netId.clientAuthorityOwner?.connectionId + " to " + conn.connectionId);
-            netId.RemoveClientAuthority(netId.clientAuthorityOwner);
-            netId.AssignClientAuthority(conn);
+            Debug.LogError("Assigning authority for '" + identity.netId + "' from " + identity.clientAuthorityOwner?.connectionId + " to " + conn.connectionId);
+            identity.RemoveClientAuthority(identity.clientAuthorityOwner);
+            identity.AssignClientAuthority(conn);
         }
     }
 

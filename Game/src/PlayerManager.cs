@@ -74,7 +74,7 @@ public class PlayerManager : Manager<PlayerManager> {
 	public void SetupDefaultPlayerPacks() {
 		// Training fills only the first slot. Other modes fill every slot. Slots already joined
 		// keep their character.
-		for (int i = OptionsManager.Inst.Options.GameMode == GameMode.Training ? 1 : PlayerPacks.Length, j = 0; j < i; j++) {
+		for (int count = OptionsManager.Inst.Options.GameMode == GameMode.Training ? 1 : PlayerPacks.Length, j = 0; j < count; j++) {
 			if (PlayerPacks[j].Status != PlayerStatus.Joined) {
 				PlayerPacks[j].Character = CharacterManager.CHARACTER_NAMES[j % CharacterManager.CHARACTER_NAMES.Length];
 				PlayerPacks[j].Status = PlayerStatus.Joined;

@@ -19,8 +19,8 @@ public class PushBallOnTrigger : MonoBehaviour
             // which is 5 extra speed with the defaults. The extra speed adds up every physics step
             // while the ball stays inside.
             float t = 1f - dist / (base.transform.localScale.x / 2f);
-            float multiplier = Mathf.Lerp(MinExtraSpeed, MaxExtraSpeed, t);
-            ball.ExtraSpeed = ball.ExtraSpeed + multiplier;
+            float extraSpeed = Mathf.Lerp(MinExtraSpeed, MaxExtraSpeed, t);
+            ball.ExtraSpeed = ball.ExtraSpeed + extraSpeed;
 
             // Sends the ball straight away from this object's centre.
             ball.SetDirectionVector(v);

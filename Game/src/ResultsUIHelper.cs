@@ -478,14 +478,14 @@ public class ResultsUIHelper : MonoBehaviour
     /// </summary>
     void Update()
     {
-        bool ids = false;
-        for (int i = 0; i < CurrentPlayerIds.Length && !ids; i++)
+        bool idsChanged = false;
+        for (int i = 0; i < CurrentPlayerIds.Length && !idsChanged; i++)
         {
-            ids |= prevPlayerIds[i] != CurrentPlayerIds[i];
+            idsChanged |= prevPlayerIds[i] != CurrentPlayerIds[i];
             prevPlayerIds[i] = CurrentPlayerIds[i];
         }
 
-        if (ids)
+        if (idsChanged)
         {
             Apply();
         }

@@ -99,9 +99,9 @@ public class SMBlackHole : NetworkBehaviour
             {
                 blackHole = Instantiate(BlackHolePrefab);
             }
-            else if (NetworkIdentity.spawned.TryGetValue(blackHoleNetId, out NetworkIdentity netId))
+            else if (NetworkIdentity.spawned.TryGetValue(blackHoleNetId, out NetworkIdentity identity))
             {
-                blackHole = netId.gameObject;
+                blackHole = identity.gameObject;
             }
             if (blackHole)
             {
@@ -171,13 +171,13 @@ public class SMBlackHole : NetworkBehaviour
                     continue;
 
                 Vector2 bhPosition = new Vector2(blackHole.transform.position.x, blackHole.transform.position.y);
-                Vector2 pos = new Vector2(obj.transform.position.x, obj.transform.position.y) - bhPosition;
+                Vector2 offset = new Vector2(obj.transform.position.x, obj.transform.position.y) - bhPosition;
 
                 // The curve maps distance from the hole to pull strength.
-                float magnitude = GravityAttraction.Evaluate(pos.magnitude);
+                float magnitude = GravityAttraction.Evaluate(offset.magnitude);
                 magnitude /= totalBalls;
 
-                Vector2 newVel = pos.normalized * magnitude * obj.GravityModifier * Time.deltaTime;
+                Vector2 newVel = offset.normalized * magnitude * obj.GravityModifier * Time.deltaTime;
 
                 Rigidbody2D rBody = obj.GetComponent<Rigidbody2D>();
                 if (rBody != null)
