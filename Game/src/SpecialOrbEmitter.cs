@@ -39,50 +39,50 @@ public class SpecialOrbEmitter : NetworkBehaviour
     {
         // Only the seed travels over the network; each client re-creates the same random spread
         // from it.
-        int r = Random.Range(0, 10000000);
+        int seed = Random.Range(0, 10000000);
         if (base.isServer)
         {
-            RpcSpawnSpecialOrb(r);
+            RpcSpawnSpecialOrb(seed);
         }
     }
 
     [ClientRpc]
-    public void RpcSpawnSpecialOrb(int r)
+    public void RpcSpawnSpecialOrb(int seed)
     {
-        DoSpawnSpecialOrb(r);
+        DoSpawnSpecialOrb(seed);
     }
 
-    private void DoSpawnSpecialOrb(int r)
+    private void DoSpawnSpecialOrb(int seed)
     {
-        using (new WithRandomSeed(r))
+        using (new WithRandomSeed(seed))
         {
-            int num = 0;
+            int count = 0;
             switch (EmitMode)
             {
                 case Mode.CONSISTENT:
                     // Keeps the fractional remainder between calls. Example: an EmitAmount of 1.5
                     // emits 1, then 2, then 1, and so on.
                     emitAmount += EmitAmount;
-                    num = Mathf.FloorToInt(emitAmount);
-                    emitAmount -= num;
+                    count = Mathf.FloorToInt(emitAmount);
+                    emitAmount -= count;
                     break;
                 case Mode.RANDOM:
                     // Example: EmitAmount 2.3 emits 2, plus one more with a 30% chance.
-                    num = Mathf.FloorToInt(EmitAmount) + ((Random.value < EmitAmount % 1f) ? 1 : 0);
+                    count = Mathf.FloorToInt(EmitAmount) + ((Random.value < EmitAmount % 1f) ? 1 : 0);
                     break;
             }
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
-                GameObject gameObject = specialOrbPool.Obtain();
-                gameObject.transform.rotation = base.transform.rotation;
-                SpecialOrb component = gameObject.GetComponent<SpecialOrb>();
+                GameObject orbObject = specialOrbPool.Obtain();
+                orbObject.transform.rotation = transform.rotation;
+                SpecialOrb orb = orbObject.GetComponent<SpecialOrb>();
                 // Angles are in degrees: a random point in the EmitFromAngleRadius arc from
                 // EmitFromAngle, turned by this object's rotation, then converted to radians.
-                float f = (Random.value * EmitFromAngleRadius + EmitFromAngle + base.transform.rotation.eulerAngles.z) * ((float)System.Math.PI / 180f);
-                Vector2 vector = new Vector2(Mathf.Cos(f), Mathf.Sin(f));
-                component.SetSpeedAndDirection(OrbSpeedInitial, vector);
-                Vector3 vector2 = vector * EmitFromRadius;
-                gameObject.transform.position = base.transform.position + base.transform.TransformDirection(EmitFromOffset) + vector2;
+                float angle = (Random.value * EmitFromAngleRadius + EmitFromAngle + transform.rotation.eulerAngles.z) * Mathf.Deg2Rad;
+                Vector2 direction = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
+                orb.SetSpeedAndDirection(OrbSpeedInitial, direction);
+                Vector3 offset = direction * EmitFromRadius;
+                orbObject.transform.position = transform.position + transform.TransformDirection(EmitFromOffset) + offset;
             }
         }
     }
