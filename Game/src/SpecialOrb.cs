@@ -34,7 +34,7 @@ public class SpecialOrb : MonoBehaviour
     {
         get
         {
-            if (!(rb != null))
+            if (rb == null)
             {
                 return rb = GetComponent<Rigidbody2D>();
             }
@@ -126,26 +126,26 @@ public class SpecialOrb : MonoBehaviour
         Acceleration = Vector2.zero;
         for (int i = 0; i < playerRackets.Length; i++)
         {
-            PlayerChargeRacketComponent playerChargeRacketComponent = playerRackets[i];
-            if ((bool)playerChargeRacketComponent && playerChargeRacketComponent.gameObject.activeSelf && playerChargeRacketComponent.Charging)
+            PlayerChargeRacketComponent racket = playerRackets[i];
+            if (racket && racket.gameObject.activeSelf && racket.Charging)
             {
-                Vector2 vector = new Vector2(playerChargeRacketComponent.transform.position.x, playerChargeRacketComponent.transform.position.y) - new Vector2(base.transform.position.x, base.transform.position.y);
+                Vector2 toRacket = new Vector2(racket.transform.position.x, racket.transform.position.y) - new Vector2(transform.position.x, transform.position.y);
                 // The attraction strength is a curve of the distance to each charging racket, and
                 // pulls from several rackets add together.
-                float num = ChargeAttraction.Evaluate(vector.magnitude);
-                Acceleration += vector.normalized * num;
+                float attraction = ChargeAttraction.Evaluate(toRacket.magnitude);
+                Acceleration += toRacket.normalized * attraction;
             }
         }
     }
 
     private void OnTriggerEnter2D(Collider2D other)
     {
-        Player component = other.GetComponent<Player>();
+        Player player = other.GetComponent<Player>();
         // Mirror sentries cannot collect orbs.
-        if ((bool)component && !component.IsMirrorSentry)
+        if (player && !player.IsMirrorSentry)
         {
             Manager<AudioManager>.Inst.Play(CollectSound);
-            component.AddSpecialEnergy(1);
+            player.AddSpecialEnergy(1);
             gameObject.Release();
         }
     }
