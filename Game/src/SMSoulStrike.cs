@@ -111,8 +111,7 @@ public class SMSoulStrike : NetworkBehaviour
 
         anim.OnEvent += (trackEntry, e) =>
         {
-            string name = e.Data.Name;
-            switch (name)
+            switch (e.Data.Name)
             {
                 case "SoulEnergy":
                     Debug.Log("Jalvovio | name: " + e.Data.Name + " | time: " + trackEntry.AnimationTime + " | int (frames): " + e.Int);
@@ -152,10 +151,10 @@ public class SMSoulStrike : NetworkBehaviour
 
     private void FixedUpdate()
     {
-        foreach (GameObject gameObject in soulFlames)
+        foreach (GameObject flame in soulFlames)
         {
             // Flame visibility follows the synced flag every step, so it also shows on clients.
-            gameObject.SetActive(SoulStrikeOnHit);
+            flame.SetActive(SoulStrikeOnHit);
         }
 
         // Update balls based on strike state (here will outlive Soul Strike special)
