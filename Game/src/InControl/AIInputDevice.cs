@@ -92,7 +92,7 @@ namespace InControl
 							var vectorToTarget = act.Type == AI.ActType.SwingDir 
 								? act.VectorData
 								: act.VectorData - ((Vector2)this.CurrentPlayer.transform.position);
-							var angleToTarget = ((Vector2)vectorToTarget.normalized).angleDeg();
+							var angleToTarget = vectorToTarget.normalized.angleDeg();
 							// Random.value - 0.5 lies in [-0.5, 0.5], so a variance of 20 shifts
 							// the aim by up to 10 degrees either way.
 							angleToTarget += Manager<AIManager>.Inst.Config.SwingAngleVariance * (Random.value - 0.5f);
@@ -101,11 +101,11 @@ namespace InControl
 							// step, then wait out the swing so no new act starts mid-swing.
 							currentAction = true;
 							currentAction2 = false;
-							yield return eof;
+							yield return waitForFixedUpdate;
 							currentAction = false;
-							yield return eof;
+							yield return waitForFixedUpdate;
 							while (CurrentPlayer.ChargeRacket.Swinging) {
-								yield return eof;
+								yield return waitForFixedUpdate;
 							}
 							break;
 							
@@ -122,7 +122,7 @@ namespace InControl
 					}
 					this.previousAct = act;
 				}
-				yield return eof;
+				yield return waitForFixedUpdate;
 			}
 		}
 		
@@ -130,7 +130,7 @@ namespace InControl
 		/// Waits for the next fixed step, not the end of the frame. It is cached so each yield does
 		/// not allocate.
 		/// </summary>
-		private static readonly WaitForFixedUpdate eof = new WaitForFixedUpdate();
+		private static readonly WaitForFixedUpdate waitForFixedUpdate = new WaitForFixedUpdate();
 		private static readonly WaitForSeconds      sec = new WaitForSeconds(1f);
 
 		public override void Update( ulong updateTick, float deltaTime ) {
