@@ -37,7 +37,7 @@ public class TrainingDefenseMode : MonoBehaviour {
 	[Range(0, 20f)]
 	public float BallLife = 6f;
 
-	private readonly ListDict<Ball, float> ballLifes = new ListDict<Ball, float>(10);
+	private readonly ListDict<Ball, float> ballLives = new ListDict<Ball, float>(10);
 
 	private MusicAtTimeRemaining musicAtTimeRemaining;
 
@@ -88,9 +88,9 @@ public class TrainingDefenseMode : MonoBehaviour {
 		var angleToTarget = (target.position - ball.transform.position).to2().angle();
 		// The offset falls evenly in ±randomness·π radians. With the default 0.1 that is about
 		// ±0.31 rad (±18°) around the straight line to the target.
-		var randomDeactuation = (Random.value - 0.5f) * randomness * 2 * Mathf.PI;
+		var randomOffset = (Random.value - 0.5f) * randomness * 2 * Mathf.PI;
 
-		ball.SetDirectionRadians(angleToTarget + randomDeactuation);
+		ball.SetDirectionRadians(angleToTarget + randomOffset);
 	}
 
 	Ball SpawnNewBall() {
@@ -99,7 +99,7 @@ public class TrainingDefenseMode : MonoBehaviour {
 		// balls are faster.
 		ball.NetworkCurrentBaseSpeed = ball.CurrentBaseSpeed + extraBallSpeed;
 
-		ballLifes[ball] = BallLife;
+		ballLives[ball] = BallLife;
 
 		return ball;
 	}
