@@ -27,7 +27,7 @@ public class SpawnPoint : NetworkBehaviour
         {
             // Status 0 marks an unused pack; player ids are the array index plus one, so 0 means
             // no player for this slot.
-            if (playerManager.PlayerPacks[i].Status != 0 && playerManager.PlayerPacks[i].GoalSlot == slot)
+            if (playerManager.PlayerPacks[i].Status != PlayerStatus.NotPlaying && playerManager.PlayerPacks[i].GoalSlot == slot)
             {
                 playerId = i + 1;
                 break;
