@@ -143,7 +143,7 @@ public class Player : NetworkBehaviour
     private WaitForSeconds initialWait = new WaitForSeconds(0.3f);
 
     // Wait for the next fixed update
-    private WaitForFixedUpdate eof = new WaitForFixedUpdate();
+    private WaitForFixedUpdate waitForFixedUpdate = new WaitForFixedUpdate();
 
     public event Action<Direction, string> OnPlayAnimation = (a, b) => { };
     public event Action<Direction, string> OnPlayAnimationForced = (a, b) => { };
@@ -754,7 +754,7 @@ public class Player : NetworkBehaviour
             }
             AnimateCharacter(rigidbody.velocity);
 
-            yield return eof;
+            yield return waitForFixedUpdate;
             t += Time.deltaTime;
             navTick = (navTick + 1) % 8;
 
@@ -775,7 +775,7 @@ public class Player : NetworkBehaviour
         for (int i = 1; i <= 9; ++i)
         {
             rigidbody.position = Vector2.Lerp(currentPos, startPosition, i / 9f);
-            yield return eof;
+            yield return waitForFixedUpdate;
         }
 
         // Set idle animation and initial facing again
@@ -786,7 +786,7 @@ public class Player : NetworkBehaviour
         while (t < 3.2f)
         {
             t += Time.deltaTime;
-            yield return eof;
+            yield return waitForFixedUpdate;
         }
 
         isReturningToStart = false;
